@@ -19,7 +19,7 @@ namespace DrogozSurvivor.Components
         {
             // Runs on the server and on the owning client. The buff is applied on both, but only
             // the server retargets AI.
-            if (!body || (!Networking.NetworkServer.active && !body.hasEffectiveAuthority))
+            if (!body || (!UnityEngine.Networking.NetworkServer.active && !body.hasEffectiveAuthority))
             {
                 return;
             }
@@ -41,7 +41,7 @@ namespace DrogozSurvivor.Components
             {
                 Log.Debug("Buffs", "Easy Target state body=" + body.name
                     + " airborne=" + easyTarget
-                    + " server=" + Networking.NetworkServer.active
+                    + " server=" + UnityEngine.Networking.NetworkServer.active
                     + " authority=" + body.hasEffectiveAuthority
                     + " player=" + body.isPlayerControlled
                     + " alive=" + (body.healthComponent && body.healthComponent.alive)
@@ -59,7 +59,7 @@ namespace DrogozSurvivor.Components
                 return;
             }
             DrogozEasyTarget.Apply(body);
-            if (!Networking.NetworkServer.active)
+            if (!UnityEngine.Networking.NetworkServer.active)
             {
                 return;
             }

@@ -305,7 +305,7 @@ namespace DrogozSurvivor.Components
                     Color descriptionColor = bodyColor;
                     // With alpha 0.2, ToHtmlStringRGBA ends in "33" (0.2 × 255 = 51).
                     descriptionColor.a = 0.2f;
-                    button.hoverToken = Language.GetStringFormatted(
+                    button.hoverToken = RoR2.Language.GetStringFormatted(
                         "LOGBOOK_HOVER_DESCRIPTION_FORMAT", title, description, ColorUtility.ToHtmlStringRGBA(descriptionColor));
                     if (rankLabels[i])
                     {

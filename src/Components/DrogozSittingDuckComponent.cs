@@ -3,9 +3,7 @@ using BepInEx.Configuration;
 using R2API;
 using R2API.Networking.Interfaces;
 using RoR2;
-using RoR2.Artifacts;
 using RoR2.CharacterAI;
-using RoR2.Stats;
 using RoR2.Projectile;
 using RoR2.Skills;
 using RoR2.UI;
@@ -15,14 +13,9 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.AddressableAssets;
 using static R2API.RecalculateStatsAPI;
-using Rewired.Utils;
 using HG;
-using AK.Wwise;
 using EntityStates;
-using RoR2.Achievements;
 using DrogozSurvivor.Modules;
-using DrogozSurvivor.Modules.Achievements;
-using UnityEngine.SceneManagement;
 using On.RoR2.UI;
 
 namespace DrogozSurvivor.Components

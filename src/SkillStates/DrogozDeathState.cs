@@ -1,7 +1,6 @@
 using EntityStates;
 using DrogozSurvivor.Components;
 using RoR2;
-using RoR2.Navigation;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -1,0 +1,31 @@
+using UnityEngine;
+
+namespace DrogozSurvivor.Modules
+{
+    /// <summary>
+    /// Tunes the game's standard shader. A material on another shader lacks these properties and is
+    /// left unchanged.
+    /// </summary>
+    internal static class Materials
+    {
+        internal static void SetSpecular(Material material, float strength, float exponent)
+        {
+            if (material.HasProperty("_SpecularStrength"))
+            {
+                material.SetFloat("_SpecularStrength", strength);
+            }
+            if (material.HasProperty("_SpecularExponent"))
+            {
+                material.SetFloat("_SpecularExponent", exponent);
+            }
+        }
+
+        internal static void SetNormal(Material material, float strength)
+        {
+            if (material.HasProperty("_NormalStrength"))
+            {
+                material.SetFloat("_NormalStrength", strength);
+            }
+        }
+    }
+}
