@@ -81,12 +81,12 @@ namespace DrogozSurvivor.Modules
         }
 
         /// <summary>
-        /// Identifies the hero by GameObject name alone; a body object with any other name fails
-        /// this check.
+        /// Identifies the hero by body index, as the model restorer does. Spawned bodies are named
+        /// "DrogozBody(Clone)", so the GameObject name cannot tell.
         /// </summary>
         private static bool IsDrogoz(CharacterBody body)
         {
-            return body && body.gameObject.name == "DrogozBody";
+            return body && body.bodyIndex == BodyCatalog.FindBodyIndex("DrogozBody");
         }
     }
 }
