@@ -236,6 +236,7 @@ namespace DrogozSurvivor.Survivors.Drogoz
             Content.AddEntityState(typeof(DragonPunch));
             Content.AddEntityState(typeof(DragonPunchCancel));
             Content.AddEntityState(typeof(TalentState));
+            Content.AddEntityState(typeof(DrogozDeathState));
         }
 
         private BodyInfo CreateBodyInfo()
@@ -880,7 +881,7 @@ namespace DrogozSurvivor.Survivors.Drogoz
             // The death state is set only when the prefab has a death behaviour.
             if (death)
             {
-                death.deathState = new SerializableEntityStateType(typeof(GenericCharacterDeath));
+                death.deathState = new SerializableEntityStateType(typeof(DrogozDeathState));
             }
         }
 
