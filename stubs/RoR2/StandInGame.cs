@@ -47,7 +47,8 @@ namespace StandIn
 
         public static BaseUnityPlugin Plugin { get; private set; }
         public static NetworkConnection HostConnection { get; } = new NetworkConnection(0);
-        public static NetworkUser LocalUser { get; private set; }
+        /// <summary>The player whose keys this process reads; a client's view may take another.</summary>
+        public static NetworkUser LocalUser { get; set; }
         public static CharacterMaster PlayerMaster => LocalUser ? LocalUser.master : null;
         public static CharacterBody Player => PlayerMaster ? PlayerMaster.GetBody() : null;
         public static readonly List<CharacterBody> Enemies = new List<CharacterBody>();

@@ -73,6 +73,21 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)Engine.Clone(original, null, false, position, rotation);
 
+        /// <summary>Every live component of the type on an active object.</summary>
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            List<T> found = new List<T>();
+            foreach (GameObject go in Engine.Objects)
+            {
+                if (!go.activeInHierarchy) continue;
+                foreach (Component c in go.components)
+                {
+                    if (c is T t && !c.destroyed) found.Add(t);
+                }
+            }
+            return found.ToArray();
+        }
+
         /// <summary>Assets (materials, scriptable objects) copy their fields; scene objects are cloned by the engine.</summary>
         internal virtual Object CloneAsset()
         {
