@@ -214,7 +214,7 @@ namespace DrogozSurvivor.Modules
                             health.health = body.maxHealth * 0.5f;
                             float before = health.health;
                             DrogozCards.HealFromSalvo(body);
-                            log((health.health > before ? "PASS" : "FAIL") + " Bask R" + rank +
+                            log((health.health > before || body.GetComponent<DrogozHealOverTime>() ? "PASS" : "FAIL") + " Bask R" + rank +
                                 ": heal over time started");
                             break;
                         }
