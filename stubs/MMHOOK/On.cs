@@ -1,6 +1,21 @@
 // Stand-in for the generated hook events (MMHOOK, namespaces On.*): each hooked game method runs
 // through its subscribers, the last added first, down to the game's own step.
+using System;
 using System.Collections.Generic;
+
+namespace On
+{
+    internal static class HookChain
+    {
+        /// <summary>Wraps the original in each hook in turn, so the last added runs first.</summary>
+        internal static TOrig Build<TOrig, THook>(List<THook> hooks, TOrig original, Func<THook, TOrig, TOrig> wrap)
+        {
+            TOrig chain = original;
+            foreach (THook hook in hooks.ToArray()) chain = wrap(hook, chain);
+            return chain;
+        }
+    }
+}
 
 namespace On.RoR2
 {
@@ -18,16 +33,8 @@ namespace On.RoR2
             remove => takeDamage.Remove(value);
         }
 
-        internal static void Run(global::RoR2.HealthComponent self, global::RoR2.DamageInfo damageInfo, orig_TakeDamage original)
-        {
-            orig_TakeDamage chain = original;
-            foreach (hook_TakeDamage hook in takeDamage.ToArray())
-            {
-                orig_TakeDamage inner = chain;
-                chain = (s, d) => hook(inner, s, d);
-            }
-            chain(self, damageInfo);
-        }
+        internal static void Run(global::RoR2.HealthComponent self, global::RoR2.DamageInfo damageInfo, orig_TakeDamage original) =>
+            HookChain.Build<orig_TakeDamage, hook_TakeDamage>(takeDamage, original, (hook, inner) => (s, d) => hook(inner, s, d))(self, damageInfo);
     }
 
     public static class SetStateOnHurt
@@ -66,38 +73,14 @@ namespace On.RoR2
             remove => setShock.Remove(value);
         }
 
-        internal static void RunStun(global::RoR2.SetStateOnHurt self, float duration, orig_SetStun original)
-        {
-            orig_SetStun chain = original;
-            foreach (hook_SetStun hook in setStun.ToArray())
-            {
-                orig_SetStun inner = chain;
-                chain = (s, d) => hook(inner, s, d);
-            }
-            chain(self, duration);
-        }
+        internal static void RunStun(global::RoR2.SetStateOnHurt self, float duration, orig_SetStun original) =>
+            HookChain.Build<orig_SetStun, hook_SetStun>(setStun, original, (hook, inner) => (s, d) => hook(inner, s, d))(self, duration);
 
-        internal static void RunFrozen(global::RoR2.SetStateOnHurt self, float duration, orig_SetFrozen original)
-        {
-            orig_SetFrozen chain = original;
-            foreach (hook_SetFrozen hook in setFrozen.ToArray())
-            {
-                orig_SetFrozen inner = chain;
-                chain = (s, d) => hook(inner, s, d);
-            }
-            chain(self, duration);
-        }
+        internal static void RunFrozen(global::RoR2.SetStateOnHurt self, float duration, orig_SetFrozen original) =>
+            HookChain.Build<orig_SetFrozen, hook_SetFrozen>(setFrozen, original, (hook, inner) => (s, d) => hook(inner, s, d))(self, duration);
 
-        internal static void RunShock(global::RoR2.SetStateOnHurt self, float duration, orig_SetShock original)
-        {
-            orig_SetShock chain = original;
-            foreach (hook_SetShock hook in setShock.ToArray())
-            {
-                orig_SetShock inner = chain;
-                chain = (s, d) => hook(inner, s, d);
-            }
-            chain(self, duration);
-        }
+        internal static void RunShock(global::RoR2.SetStateOnHurt self, float duration, orig_SetShock original) =>
+            HookChain.Build<orig_SetShock, hook_SetShock>(setShock, original, (hook, inner) => (s, d) => hook(inner, s, d))(self, duration);
     }
 }
 
@@ -117,15 +100,7 @@ namespace On.RoR2.UI
             remove => rebuild.Remove(value);
         }
 
-        internal static void Run(global::RoR2.UI.LoadoutPanelController self, orig_Rebuild original)
-        {
-            orig_Rebuild chain = original;
-            foreach (hook_Rebuild hook in rebuild.ToArray())
-            {
-                orig_Rebuild inner = chain;
-                chain = s => hook(inner, s);
-            }
-            chain(self);
-        }
+        internal static void Run(global::RoR2.UI.LoadoutPanelController self, orig_Rebuild original) =>
+            HookChain.Build<orig_Rebuild, hook_Rebuild>(rebuild, original, (hook, inner) => s => hook(inner, s))(self);
     }
 }

@@ -18,8 +18,6 @@ namespace RoR2.ContentManagement
     {
         private readonly List<T> items = new List<T>();
 
-        public int Length => items.Count;
-
         public void Add(T[] newItems) => items.AddRange(newItems);
 
         public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
@@ -85,8 +83,6 @@ namespace RoR2.ContentManagement
 
         private static readonly List<ContentPack> packs = new List<ContentPack>();
 
-        public static IEnumerable<ContentPack> allLoadedContentPacks => packs;
-
         /// <summary>Loads the game's own pack, asks every provider for its pack, then builds the catalogs.</summary>
         public static void LoadContent()
         {
@@ -135,8 +131,6 @@ namespace RoR2
             bodyPrefabs = prefabs.ToArray();
             for (int i = 0; i < bodyPrefabs.Length; i++) bodyPrefabs[i].GetComponent<CharacterBody>().bodyIndex = (BodyIndex)i;
         }
-
-        public static int bodyCount => bodyPrefabs.Length;
 
         public static BodyIndex FindBodyIndex(string bodyName)
         {
@@ -187,8 +181,6 @@ namespace RoR2
     {
         internal static SurvivorDef[] survivorDefs = Array.Empty<SurvivorDef>();
 
-        public static IEnumerable<SurvivorDef> allSurvivorDefs => survivorDefs;
-
         public static SurvivorDef FindSurvivorDef(string cachedName) => survivorDefs.FirstOrDefault(s => s.cachedName == cachedName);
     }
 
@@ -206,8 +198,6 @@ namespace RoR2
         public static IEnumerable<SkillDef> allSkillDefs => skillDefs;
 
         public static IEnumerable<SkillFamily> allSkillFamilies => skillFamilies;
-
-        public static SkillDef FindSkillDef(string skillName) => skillDefs.FirstOrDefault(s => s.skillName == skillName);
     }
 
     public static class ProjectileCatalog
@@ -220,10 +210,6 @@ namespace RoR2
     public static class EffectCatalog
     {
         internal static EffectDef[] effectDefs = Array.Empty<EffectDef>();
-
-        public static int effectCount => effectDefs.Length;
-
-        public static EffectDef FindEffectDef(GameObject prefab) => effectDefs.FirstOrDefault(e => e.prefab == prefab);
     }
 
     public static class EntityStateCatalog

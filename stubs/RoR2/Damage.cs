@@ -159,7 +159,6 @@ namespace RoR2
 
     public class HitBoxGroup : MonoBehaviour
     {
-        public string groupName;
         public HitBox[] hitBoxes = Array.Empty<HitBox>();
     }
 
@@ -460,8 +459,7 @@ namespace RoR2
 
         public enum SortMode
         {
-            None,
-            Distance
+            None
         }
 
         /// <summary>The main hurt boxes of the chosen teams inside the distance and the cone, in sight when asked.</summary>
@@ -474,7 +472,6 @@ namespace RoR2
                 if (delta.magnitude > maxDistanceFilter || Vector3.Angle(searchDirection, delta) > maxAngleFilter) return false;
                 return !filterByLoS || !Physics.Raycast(searchOrigin, delta, out _, delta.magnitude, LayerIndex.world.mask);
             }).ToList();
-            if (sortMode == SortMode.Distance) candidates.Sort((a, b) => (a.transform.position - searchOrigin).sqrMagnitude.CompareTo((b.transform.position - searchOrigin).sqrMagnitude));
         }
 
         public IEnumerable<HurtBox> GetResults() => candidates;

@@ -58,8 +58,6 @@ namespace RoR2
 
         public bool HasPendingState() => nextState != null;
 
-        public bool IsInMainState() => state != null && state.GetType() == mainStateType.stateType;
-
         private void FixedUpdate()
         {
             if (nextState != null) SetState(nextState);
@@ -203,8 +201,6 @@ namespace RoR2
         public void AddOneStock() => stock = Mathf.Min(stock + 1, Mathf.Max(stock, maxStock));
 
         public void DeductStock(int count) => stock = Mathf.Max(0, stock - count);
-
-        public bool IsReady() => currentSkill && currentSkill.IsReady(this);
 
         public bool CanExecute() => currentSkill && currentSkill.CanExecute(this);
 

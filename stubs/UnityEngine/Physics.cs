@@ -209,7 +209,6 @@ namespace UnityEngine
     {
         public Vector3 velocity;
         public bool useGravity = true;
-        public bool isKinematic;
         public float mass = 1f;
 
         public void AddForce(Vector3 force, ForceMode mode)

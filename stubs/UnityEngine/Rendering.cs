@@ -159,11 +159,7 @@ namespace UnityEngine
             if (HasProperty(name)) values[name] = value;
         }
 
-        public void EnableKeyword(string keyword) => keywords.Add(keyword);
-
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 
         internal override Object CloneAsset() => new Material(this);
     }
@@ -213,8 +209,6 @@ namespace UnityEngine
         {
             if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color;
         }
-
-        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
 
         public void Apply()
         {
@@ -288,8 +282,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.WriteLine(message);
-
         public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
     }
 

@@ -107,15 +107,7 @@ namespace DrogozSurvivor.Tests
             CharacterBody player = CardStage(Loadout("fire_spit_reach", "fire_spit_sustain", "scent_trail", "masterful", "rocket_jump"), 0,
                 new Vector3(0f, 0f, 12f), new Vector3(4f, 0f, 14f));
             GenericSkill secondary = player.skillLocator.secondary;
-            float healed = Heal(player, () =>
-            {
-                Game.Aim = new Vector3(0f, 1f, 1f);
-                Game.Press("secondary");
-                Game.Advance(0.5f);
-                Game.Aim = Vector3.forward;
-                Game.Press("primary");
-                Game.Advance(0.5f);
-            });
+            float healed = Heal(player, FireSpitTests.DetonateOverhead);
             Assert.Equal(2 * 0.03f * player.maxHealth, healed, 2);
             Assert.Equal(DrogozConfig.FireSpitDetonationRadius.Value + 3 * 0.7f, EffectManager.spawned.Last().Value.scale, 2);
             Assert.Equal(DrogozConfig.FireSpitCooldown.Value - 1f - 2 * 0.75f, secondary.cooldownRemaining, 1);

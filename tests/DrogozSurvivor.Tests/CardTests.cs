@@ -52,6 +52,17 @@ namespace DrogozSurvivor.Tests
             Game.Step();
         }
 
+        /// <summary>Each card goes into the next equipped slot, raised to its rank with Plus.</summary>
+        private static void PickCards(Transform picker, params (string name, int rank)[] cards)
+        {
+            for (int i = 0; i < cards.Length; i++)
+            {
+                Click(picker, "Equipped Slot " + (i + 1));
+                Click(picker, "Card: " + cards[i].name);
+                for (int rank = 1; rank < cards[i].rank; rank++) Click(picker, "Plus");
+            }
+        }
+
         private static void ForgetStoredLoadout() =>
             typeof(DrogozCardLoadoutStorage).GetField("current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
@@ -69,14 +80,7 @@ namespace DrogozSurvivor.Tests
                 Transform picker = panel.transform.parent.Find("DrogozCardPicker/Column");
                 Assert.Equal(16, picker.Find("Cards").childCount);
 
-                string[] names = { "Bask", "Hot Swap", "Rocket Jump", "Propel", "Lasting Brand" };
-                for (int i = 0; i < names.Length; i++)
-                {
-                    Click(picker, "Equipped Slot " + (i + 1));
-                    Click(picker, "Card: " + names[i]);
-                    Click(picker, "Plus");
-                    Click(picker, "Plus");
-                }
+                PickCards(picker, ("Bask", 3), ("Hot Swap", 3), ("Rocket Jump", 3), ("Propel", 3), ("Lasting Brand", 3));
                 Assert.Contains("15 / 15", picker.GetChild(1).GetComponent<HGTextMeshProUGUI>().text);
                 Click(picker, "Close");
 
@@ -109,14 +113,7 @@ namespace DrogozSurvivor.Tests
                 LoadoutPanelController panel = OpenLoadoutPanel();
                 Click(panel.transform.Find("DrogozCardLoadoutRow"), "Card Slot 1");
                 Transform picker = panel.transform.parent.Find("DrogozCardPicker/Column");
-                string[] names = { "Bask", "Hot Swap", "Rocket Jump", "Propel", "Lasting Brand" };
-                for (int i = 0; i < names.Length; i++)
-                {
-                    Click(picker, "Equipped Slot " + (i + 1));
-                    Click(picker, "Card: " + names[i]);
-                    Click(picker, "Plus");
-                    if (i > 0) Click(picker, "Plus");
-                }
+                PickCards(picker, ("Bask", 2), ("Hot Swap", 3), ("Rocket Jump", 3), ("Propel", 3), ("Lasting Brand", 3));
                 Click(picker, "Card: Bask");
                 Click(picker, "Close");
                 Assert.False(panel.transform.parent.Find("DrogozCardPicker"));

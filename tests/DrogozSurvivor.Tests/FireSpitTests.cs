@@ -9,6 +9,17 @@ namespace DrogozSurvivor.Tests
 {
     public class FireSpitTests
     {
+        /// <summary>An orb spat up and ahead, then a rocket at the enemy ahead, whose blast sets the orb off.</summary>
+        internal static void DetonateOverhead()
+        {
+            Game.Aim = new Vector3(0f, 1f, 1f);
+            Game.Press("secondary");
+            Game.Advance(0.5f);
+            Game.Aim = Vector3.forward;
+            Game.Press("primary");
+            Game.Advance(0.5f);
+        }
+
         [Fact]
         public void DirectHitBrandsTheEnemyAndTheBrandRaisesLaterDamage()
         {
@@ -38,12 +49,7 @@ namespace DrogozSurvivor.Tests
             GenericSkill utility = player.skillLocator.utility;
             utility.stock = 0;
             utility.rechargeStopwatch = 0f;
-            Game.Aim = new Vector3(0f, 1f, 1f);
-            Game.Press("secondary");
-            Game.Advance(0.5f);
-            Game.Aim = Vector3.forward;
-            Game.Press("primary");
-            Game.Advance(0.5f);
+            DetonateOverhead();
 
             foreach (CharacterBody enemy in Game.Enemies)
             {

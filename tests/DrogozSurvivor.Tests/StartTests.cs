@@ -79,6 +79,7 @@ namespace DrogozSurvivor.Tests
             Assert.Equal(new[] { "DrogozThrust" }, Variants(locator.utility));
             Assert.Equal(new[] { "DrogozSalvo", "DrogozDragonPunch" }, Variants(locator.special));
             Assert.Contains(locator.special.skillFamily, SkillCatalog.allSkillFamilies);
+            Assert.Contains(locator.special.skillFamily.variants[1].skillDef, SkillCatalog.allSkillDefs);
         }
 
         [Fact]

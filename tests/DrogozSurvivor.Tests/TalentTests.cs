@@ -36,12 +36,7 @@ namespace DrogozSurvivor.Tests
             CharacterBody player = TalentStage(Combustible, 0, new Vector3(0f, 0f, 12f));
             CharacterBody enemy = Game.Enemies[0];
             SalvoTests.Tough(enemy);
-            Game.Aim = new Vector3(0f, 1f, 1f);
-            Game.Press("secondary");
-            Game.Advance(0.5f);
-            Game.Aim = Vector3.forward;
-            Game.Press("primary");
-            Game.Advance(0.4f);
+            FireSpitTests.DetonateOverhead();
 
             Assert.False(enemy.characterMotor.isGrounded, "the detonation throws the enemy up");
             DotController dots = enemy.GetComponent<DotController>();
