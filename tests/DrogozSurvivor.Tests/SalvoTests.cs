@@ -20,15 +20,13 @@ namespace DrogozSurvivor.Tests
         private static DamageRecord[] SalvoHits(CharacterBody body) =>
             RocketTests.HitsOn(body).Where(r => r.Info.inflictor is GameObject g && g.name.StartsWith("DrogozSalvoRocketProjectile")).ToArray();
 
-        /// <summary>Runs the barrage and returns when it began; the Salvo cooldown counts from there.</summary>
-        private static float FireBarrage(CharacterBody player)
+        /// <summary>Starts the barrage and returns when it began; the Salvo cooldown counts from there.</summary>
+        private static float StartBarrage(CharacterBody player)
         {
             EntityStateMachine weapon = EntityStateMachine.FindByCustomName(player.gameObject, "Weapon");
             Game.Press("primary");
             for (int i = 0; i < 10 && !(weapon.state is SalvoBarrage); i++) Game.Step();
-            float start = Time.time;
-            Game.Advance(1.5f);
-            return start;
+            return Time.time;
         }
 
         [Fact]
@@ -64,10 +62,7 @@ namespace DrogozSurvivor.Tests
             primary.stock = 4;
             Game.Press("special");
             Game.Advance(1.2f);
-            EntityStateMachine weapon = EntityStateMachine.FindByCustomName(player.gameObject, "Weapon");
-            Game.Press("primary");
-            for (int i = 0; i < 10 && !(weapon.state is SalvoBarrage); i++) Game.Step();
-            float start = Time.time;
+            float start = StartBarrage(player);
             for (int i = 0; i < 50 && SalvoHits(enemy).Length == 0; i++) Game.Step();
             Assert.Equal(DrogozCards.SalvoBaseRefundPerHit, special.rechargeStopwatch - (Time.time - start), 1);
             Game.Advance(1.5f);
@@ -91,7 +86,8 @@ namespace DrogozSurvivor.Tests
             GenericSkill special = player.skillLocator.special;
             Game.Press("special");
             Game.Advance(1.2f);
-            float start = FireBarrage(player);
+            float start = StartBarrage(player);
+            Game.Advance(1.5f);
 
             Assert.Equal(24, Game.Enemies.Sum(e => SalvoHits(e).Length));
             Assert.Equal(DrogozCards.SalvoBaseRefundCap, special.rechargeStopwatch - (Time.time - start), 1);
