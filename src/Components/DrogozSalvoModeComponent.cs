@@ -86,10 +86,6 @@ namespace DrogozSurvivor.Components
         public void EndCardBarrage()
         {
             cardBarrageActive = false;
-            baseRefundUsed = 0f;
-            cardRefundUsed = 0f;
-            cardHealPercentUsed = 0f;
-            cardFuelPercentUsed = 0f;
             cardAmmo = 0;
             pendingRockets = 0;
         }

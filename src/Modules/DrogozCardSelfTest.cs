@@ -276,6 +276,10 @@ namespace DrogozSurvivor.Modules
                 if (temporaryTarget && DrogozMark.buffDef) temporaryTarget.RemoveBuff(DrogozMark.buffDef);
                 if (body.HasBuff(DrogozCards.thrustPlatingBuff)) body.RemoveBuff(DrogozCards.thrustPlatingBuff);
                 if (body.HasBuff(DrogozCards.adrenalineBuff)) body.RemoveBuff(DrogozCards.adrenalineBuff);
+                if (body.HasBuff(DrogozCards.baskBuff)) body.RemoveBuff(DrogozCards.baskBuff);
+                // Bask's heal over time would otherwise keep healing past the restored health.
+                DrogozHealOverTime baskHeal = body.GetComponent<DrogozHealOverTime>();
+                if (baskHeal) UnityEngine.Object.Destroy(baskHeal);
                 if (component)
                 {
                     component.NextConcussiveTime = oldConcussiveTime;

@@ -195,7 +195,12 @@ namespace StandIn
             NetworkingAPI.Flush();
         }
 
-        public static void Submit(string command) => RoR2.Console.instance.SubmitCmd(LocalUser, command);
+        /// <summary>A command runs inside a frame, so what it destroys is gone before the next step.</summary>
+        public static void Submit(string command)
+        {
+            RoR2.Console.instance.SubmitCmd(LocalUser, command);
+            Engine.FlushDestroy();
+        }
 
         private static string Number(float value) => value.ToString("0.##", CultureInfo.InvariantCulture);
 

@@ -142,6 +142,7 @@ namespace DrogozSurvivor.Tests
                 Game.Skin = 1;
                 CharacterBody player = Game.StartStage(survivor.survivorDef, new Vector3(0f, 0f, 12f));
                 Game.Advance(0.6f);
+                Assert.True(survivor.displayPrefab != null, "The built display outlives the stage load");
                 Transform spawned = player.modelLocator.modelTransform;
                 Mesh TerrormorphMesh(string part) => bundle.LoadAsset<GameObject>("mdlDrogozTerrormorph").transform.Find(part).GetComponent<SkinnedMeshRenderer>().sharedMesh;
                 Assert.Equal(TerrormorphMesh("DrogozBody"), spawned.Find("DrogozBody").GetComponent<SkinnedMeshRenderer>().sharedMesh);

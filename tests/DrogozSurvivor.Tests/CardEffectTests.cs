@@ -200,6 +200,22 @@ namespace DrogozSurvivor.Tests
         }
 
         [Fact]
+        public void BaskStaysWithinItsCapWhenRocketsLandAfterTheBarrage()
+        {
+            CharacterBody player = CardStage(Loadout("bask", "fire_spit_reach", "rocket_jump", "thrust_force", "masterful"), 0,
+                new Vector3(0f, 0f, 15f), new Vector3(3f, 0f, 17f), new Vector3(-3f, 0f, 17f), new Vector3(0f, 0f, 20f));
+            foreach (CharacterBody enemy in Game.Enemies) SalvoTests.Tough(enemy);
+            Game.Press("special");
+            Game.Advance(1.2f);
+            float healed = Heal(player, () =>
+            {
+                Game.Press("primary");
+                Game.Advance(4f);
+            });
+            Assert.Equal(0.1f * player.maxHealth, healed, 2);
+        }
+
+        [Fact]
         public void SelfTestChecksEachEquippedCardAndRestoresTheBody()
         {
             CharacterBody player = CardStage(Loadout("bask", "hot_swap", "scent_trail", "emergency_flare", "masterful"), 0, new Vector3(0f, 0f, 10f));
@@ -218,6 +234,9 @@ namespace DrogozSurvivor.Tests
             Assert.Equal(40f, booster.Fuel);
             Assert.Equal(4, player.skillLocator.primary.stock);
             Assert.False(Game.Enemies[0].HasBuff(DrogozMark.buffDef));
+            Assert.False(player.HasBuff(DrogozCards.baskBuff));
+            Game.Advance(1f);
+            Assert.Equal(80f, player.healthComponent.health);
 
             CardStage(CardTests.Loadout(("bask", 3)), 0);
             Game.Submit("drogoz_test_cards");

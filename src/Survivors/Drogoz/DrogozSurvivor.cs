@@ -1329,7 +1329,9 @@ namespace DrogozSurvivor.Survivors.Drogoz
             if (modelPrefab)
             {
                 displayPrefab = new GameObject(DisplayName);
-                // Built path: a fresh root holding a clone of the body model.
+                // Built path: a fresh root holding a clone of the body model, kept across stage
+                // loads like the cloned prefabs.
+                UnityEngine.Object.DontDestroyOnLoad(displayPrefab);
                 displayModelRoot = PrefabAPI.InstantiateClone(modelPrefab, "DrogozDisplayModel", false);
                 displayModelRoot.transform.SetParent(displayPrefab.transform, false);
                 CharacterSelectSurvivorPreviewDisplayController preview =
