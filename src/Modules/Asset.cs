@@ -9,9 +9,9 @@ namespace DrogozSurvivor.Modules
     {
         /// <summary>
         /// A bundle can be loaded from its file only once at a time, so every caller shares the first
-        /// load. Missing bundles are not cached, so a bundle placed later is still found.
+        /// load.
         /// </summary>
-        private static readonly Dictionary<string, AssetBundle> loadedBundles = new Dictionary<string, AssetBundle>();
+        internal static readonly Dictionary<string, AssetBundle> loadedBundles = new Dictionary<string, AssetBundle>();
 
         /// <summary>
         /// Looks next to the plugin DLL, like the sound bank. Returns null when the file is missing;
@@ -19,15 +19,10 @@ namespace DrogozSurvivor.Modules
         /// </summary>
         internal static AssetBundle LoadAssetBundle(string bundleName)
         {
-            if (loadedBundles.TryGetValue(bundleName, out AssetBundle cached) && cached)
+            if (!loadedBundles.TryGetValue(bundleName, out AssetBundle bundle))
             {
-                return cached;
-            }
-
-            string path = Path.Combine(Path.GetDirectoryName(DrogozSurvivorPlugin.instance.Info.Location), bundleName);
-            AssetBundle bundle = AssetBundle.LoadFromFile(path);
-            if (bundle)
-            {
+                string path = Path.Combine(Path.GetDirectoryName(DrogozSurvivorPlugin.instance.Info.Location), bundleName);
+                bundle = AssetBundle.LoadFromFile(path);
                 loadedBundles[bundleName] = bundle;
             }
             return bundle;

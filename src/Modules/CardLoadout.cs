@@ -44,7 +44,7 @@ namespace DrogozSurvivor.Modules
                 }
             }
 
-            return Slots.Length == SlotCount && TotalPoints() == PointBudget;
+            return TotalPoints() == PointBudget;
         }
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace DrogozSurvivor.Modules
         public CardLoadout Clone()
         {
             CardLoadout copy = new CardLoadout();
-            for (int i = 0; i < Slots.Length && i < copy.Slots.Length; i++)
+            for (int i = 0; i < Slots.Length; i++)
             {
                 copy.SetSlot(i, Slots[i].CardId, Slots[i].Rank);
             }

@@ -11,7 +11,6 @@ namespace DrogozSurvivor.Modules
     internal static class DrogozAfterburner
     {
         internal static BuffDef buffDef;
-        private static bool hooked;
 
         internal static void Init()
         {
@@ -23,11 +22,7 @@ namespace DrogozSurvivor.Modules
             buffDef = Content.CreateAndAddBuff("PERSONAL_DROGOZ_AFTERBURNER", null, new Color(1f, 0.5f, 0.1f), false, false);
             buffDef.isCooldown = false;
             buffDef.isHidden = false;
-            if (!hooked)
-            {
-                RecalculateStatsAPI.GetStatCoefficients += HandleStatCoefficients;
-                hooked = true;
-            }
+            RecalculateStatsAPI.GetStatCoefficients += HandleStatCoefficients;
         }
 
         /// <summary>
@@ -35,7 +30,7 @@ namespace DrogozSurvivor.Modules
         /// </summary>
         internal static void Apply(CharacterBody body, float duration)
         {
-            if (!body || !buffDef || duration <= 0f)
+            if (!body || !buffDef)
             {
                 return;
             }
@@ -46,10 +41,9 @@ namespace DrogozSurvivor.Modules
 
         private static void HandleStatCoefficients(CharacterBody body, RecalculateStatsAPI.StatHookEventArgs args)
         {
-            // A negative config value counts as no bonus rather than a slow.
             if (body && buffDef && body.HasBuff(buffDef))
             {
-                args.moveSpeedMultAdd += Mathf.Max(0f, DrogozConfig.ThrustMoveSpeedBonus.Value);
+                args.moveSpeedMultAdd += DrogozConfig.ThrustMoveSpeedBonus.Value;
             }
         }
     }

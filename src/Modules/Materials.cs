@@ -10,22 +10,13 @@ namespace DrogozSurvivor.Modules
     {
         internal static void SetSpecular(Material material, float strength, float exponent)
         {
-            if (material.HasProperty("_SpecularStrength"))
-            {
-                material.SetFloat("_SpecularStrength", strength);
-            }
-            if (material.HasProperty("_SpecularExponent"))
-            {
-                material.SetFloat("_SpecularExponent", exponent);
-            }
+            material.SetFloat("_SpecularStrength", strength);
+            material.SetFloat("_SpecularExponent", exponent);
         }
 
         internal static void SetNormal(Material material, float strength)
         {
-            if (material.HasProperty("_NormalStrength"))
-            {
-                material.SetFloat("_NormalStrength", strength);
-            }
+            material.SetFloat("_NormalStrength", strength);
         }
     }
 }

@@ -46,7 +46,6 @@ namespace EntityStates
         public InputBankTest inputBank => outer.GetComponent<InputBankTest>();
         public SkillLocator skillLocator => outer.GetComponent<SkillLocator>();
         public ModelLocator modelLocator => outer.GetComponent<ModelLocator>();
-        public HealthComponent healthComponent => outer.GetComponent<HealthComponent>();
         public bool isAuthority => Util.HasEffectiveAuthority(outer.gameObject);
 
         public virtual void OnEnter()
@@ -246,10 +245,6 @@ namespace EntityStates
     }
 
     public class FrozenState : StunState
-    {
-    }
-
-    public class ShockState : StunState
     {
     }
 }

@@ -78,9 +78,6 @@ namespace On.RoR2
 
         internal static void RunFrozen(global::RoR2.SetStateOnHurt self, float duration, orig_SetFrozen original) =>
             HookChain.Build<orig_SetFrozen, hook_SetFrozen>(setFrozen, original, (hook, inner) => (s, d) => hook(inner, s, d))(self, duration);
-
-        internal static void RunShock(global::RoR2.SetStateOnHurt self, float duration, orig_SetShock original) =>
-            HookChain.Build<orig_SetShock, hook_SetShock>(setShock, original, (hook, inner) => (s, d) => hook(inner, s, d))(self, duration);
     }
 }
 

@@ -77,6 +77,7 @@ namespace RoR2
         public float baseMaxHealth = 110f;
         public float baseRegen = 1f;
         public float baseArmor;
+        public float baseMaxShield;
         public float baseDamage = 12f;
         public float baseAttackSpeed = 1f;
         public float baseCrit = 1f;
@@ -104,8 +105,7 @@ namespace RoR2
         }
 
         public float maxHealth { get; private set; }
-        public float regen { get; private set; }
-        public float armor { get; private set; }
+        public float maxShield { get; private set; }
         public float damage { get; private set; }
         public float attackSpeed { get; private set; }
         public float crit { get; private set; }
@@ -162,8 +162,7 @@ namespace RoR2
             RecalculateStatsAPI.StatHookEventArgs args = RecalculateStatsAPI.Raise(this);
             float oldMax = maxHealth;
             maxHealth = baseMaxHealth;
-            regen = baseRegen;
-            armor = baseArmor;
+            maxShield = baseMaxShield;
             damage = baseDamage;
             attackSpeed = baseAttackSpeed;
             crit = baseCrit;
@@ -191,8 +190,6 @@ namespace RoR2
         }
 
         public int GetBuffCount(BuffIndex buffType) => buffType >= 0 && (int)buffType < buffs.Length ? buffs[(int)buffType] : 0;
-
-        public int GetBuffCount(BuffDef buffDef) => buffDef ? GetBuffCount(buffDef.buffIndex) : 0;
 
         public bool HasBuff(BuffIndex buffType) => GetBuffCount(buffType) > 0;
 
@@ -333,8 +330,6 @@ namespace RoR2
         private float yawValue;
 
         public float yaw => yawValue;
-
-        public Vector3 forward => Quaternion.Euler(0f, yawValue, 0f) * Vector3.forward;
 
         private void Update()
         {
@@ -487,7 +482,6 @@ namespace RoR2
         [Serializable]
         public struct LightInfo
         {
-            public Light light;
         }
 
         /// <summary>Renderers wear their default materials, and hide while something asks the model to.</summary>
@@ -500,10 +494,6 @@ namespace RoR2
                 if (invisibilityCount > 0) info.renderer.enabled = false;
             }
         }
-    }
-
-    public class Light : Behaviour
-    {
     }
 
     public class ModelSkinController : MonoBehaviour
@@ -653,8 +643,6 @@ namespace RoR2
         public void SetStun(float duration) => On.RoR2.SetStateOnHurt.RunStun(this, duration, (self, d) => self.Enter(new StunState { duration = d }));
 
         public void SetFrozen(float duration) => On.RoR2.SetStateOnHurt.RunFrozen(this, duration, (self, d) => self.Enter(new FrozenState { duration = d }));
-
-        public void SetShock(float duration) => On.RoR2.SetStateOnHurt.RunShock(this, duration, (self, d) => self.Enter(new ShockState { duration = d }));
 
         private void Enter(EntityState state)
         {
@@ -848,7 +836,6 @@ namespace RoR2
 
         public LayerMask mask => 1 << intVal;
 
-        public static readonly LayerIndex defaultLayer = new LayerIndex { intVal = 0 };
         public static readonly LayerIndex world = new LayerIndex { intVal = 11 };
         public static readonly LayerIndex entityPrecise = new LayerIndex { intVal = 13 };
         public static readonly LayerIndex projectile = new LayerIndex { intVal = 14 };

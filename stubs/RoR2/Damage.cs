@@ -174,7 +174,7 @@ namespace RoR2
 
         public float fullHealth => body ? body.maxHealth : 100f;
 
-        public float fullShield => 0f;
+        public float fullShield => body ? body.maxShield : 0f;
 
         public float combinedHealth => health + shield + barrier;
 

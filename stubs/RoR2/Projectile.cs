@@ -217,6 +217,10 @@ namespace RoR2.Projectile
         public void FireProjectile(GameObject prefab, Vector3 position, Quaternion rotation, GameObject owner, float damage, float force, bool crit,
             DamageColorIndex damageColorIndex = DamageColorIndex.Default, GameObject target = null, float speedOverride = -1f, DamageTypeCombo? damageType = null)
         {
+            // A client asks the server, which spawns it: it wakes in the server's view, and the
+            // caller's view returns afterwards.
+            bool server = NetworkServer.active;
+            NetworkServer.active = true;
             GameObject projectile = Instantiate(prefab, position, rotation);
             ProjectileController controller = projectile.GetComponent<ProjectileController>();
             if (controller)
@@ -236,6 +240,7 @@ namespace RoR2.Projectile
             }
             ProjectileSimple simple = projectile.GetComponent<ProjectileSimple>();
             if (simple && speedOverride >= 0f) simple.desiredForwardSpeed = speedOverride;
+            NetworkServer.active = server;
         }
     }
 }

@@ -280,7 +280,6 @@ namespace RoR2.Skills
         public struct Variant
         {
             public SkillDef skillDef;
-            public UnlockableDef unlockableDef;
         }
     }
 

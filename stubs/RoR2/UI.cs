@@ -90,15 +90,16 @@ namespace RoR2.UI
         public InputSource currentInputSource;
         public LocalUser localUser;
         public Rewired.Player player = new Rewired.Player();
-        public GameObject currentSelectedGameObject { get; private set; }
-
         public enum InputSource
         {
             MouseAndKeyboard,
             Gamepad
         }
 
-        public void SetSelectedObject(GameObject selected) => currentSelectedGameObject = selected;
+        /// <summary>The stand-in draws no focus, so the selection is not kept.</summary>
+        public void SetSelectedObject(GameObject selected)
+        {
+        }
     }
 
     public class MPEventSystemLocator : MonoBehaviour

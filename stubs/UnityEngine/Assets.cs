@@ -125,5 +125,10 @@ namespace UnityEngine.AddressableAssets
         {
             AssetGUID = guid;
         }
+
+        /// <summary>The engine makes the copy through this one when it copies a component.</summary>
+        private AssetReferenceT()
+        {
+        }
     }
 }

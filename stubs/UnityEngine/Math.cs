@@ -402,7 +402,6 @@ namespace UnityEngine
         public const float Rad2Deg = 57.295776f;
 
         public static float Abs(float f) => Math.Abs(f);
-        public static int Abs(int f) => Math.Abs(f);
         public static bool Approximately(float a, float b) => Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), 1.1754944E-38f * 8f);
         public static float Asin(float f) => (float)Math.Asin(f);
         public static float Acos(float f) => (float)Math.Acos(f);
@@ -586,8 +585,6 @@ namespace UnityEngine
     public static class Random
     {
         private static System.Random random = new System.Random(12345);
-
-        public static void InitState(int seed) => random = new System.Random(seed);
 
         public static float value => (float)random.NextDouble();
 

@@ -282,11 +282,7 @@ namespace UnityEngine
         internal Quaternion localRotationValue = Quaternion.identity;
         internal Vector3 localScaleValue = Vector3.one;
 
-        public Transform parent
-        {
-            get => parentTransform;
-            set => SetParent(value, true);
-        }
+        public Transform parent => parentTransform;
 
         public Transform root => parentTransform == null ? this : parentTransform.root;
 
@@ -312,17 +308,9 @@ namespace UnityEngine
             set => localRotationValue = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value;
         }
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value.x, value.y, value.z);
-        }
+        public Vector3 eulerAngles => rotation.eulerAngles;
 
         public Vector3 forward => rotation * Vector3.forward;
-
-        public Vector3 right => rotation * Vector3.right;
-
-        public Vector3 up => rotation * Vector3.up;
 
         public Matrix4x4 localToWorldMatrix => Matrix4x4.TRS(position, rotation, lossyScale);
 
@@ -336,8 +324,6 @@ namespace UnityEngine
         }
 
         private static float Divide(float value, float scale) => Mathf.Abs(scale) < 1e-8f ? 0f : value / scale;
-
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
 
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 

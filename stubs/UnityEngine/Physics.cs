@@ -29,20 +29,7 @@ namespace UnityEngine
             set => enabledValue = value;
         }
 
-        public Bounds bounds
-        {
-            get
-            {
-                float reach = Reach;
-                Vector3 centre = WorldCenter;
-                return new Bounds(centre, Vector3.one * (reach * 2f));
-            }
-        }
-
         internal abstract Vector3 WorldCenter { get; }
-
-        /// <summary>Distance from the centre to the farthest surface point, for broad checks.</summary>
-        internal abstract float Reach { get; }
 
         public abstract Vector3 ClosestPoint(Vector3 position);
 
@@ -69,8 +56,6 @@ namespace UnityEngine
                 return radius * MaxAbs(MaxAbs(s.x, s.y), s.z);
             }
         }
-
-        internal override float Reach => WorldRadius;
 
         public override Vector3 ClosestPoint(Vector3 position)
         {
@@ -111,15 +96,6 @@ namespace UnityEngine
 
         internal override Vector3 WorldCenter => transform.TransformPoint(center);
 
-        internal override float Reach
-        {
-            get
-            {
-                Segment(out Vector3 a, out Vector3 b, out float r);
-                return (b - a).magnitude * 0.5f + r;
-            }
-        }
-
         public override Vector3 ClosestPoint(Vector3 position)
         {
             Segment(out Vector3 a, out Vector3 b, out float r);
@@ -145,8 +121,6 @@ namespace UnityEngine
         private Vector3 HalfExtents => Vector3.Scale(size, transform.lossyScale) * 0.5f;
 
         internal override Vector3 WorldCenter => transform.TransformPoint(center);
-
-        internal override float Reach => HalfExtents.magnitude;
 
         public override Vector3 ClosestPoint(Vector3 position)
         {

@@ -152,8 +152,6 @@ namespace UnityEngine
             if (HasProperty(name)) values[name] = value;
         }
 
-        public Texture GetTexture(string name) => values.TryGetValue(name, out object v) ? v as Texture : null;
-
         public void SetTexture(string name, Texture value)
         {
             if (HasProperty(name)) values[name] = value;
@@ -233,12 +231,9 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture ? texture.name : string.Empty };
+            new Sprite { texture = texture, name = texture ? texture.name : string.Empty };
     }
 
     public class Camera : Behaviour

@@ -14,8 +14,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => listeners.Add(call);
 
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
-
         public void Invoke()
         {
             foreach (UnityAction listener in listeners.ToArray()) listener();

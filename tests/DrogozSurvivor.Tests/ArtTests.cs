@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using DrogozSurvivor.Components;
 using DrogozSurvivor.Modules;
@@ -104,6 +103,7 @@ namespace DrogozSurvivor.Tests
             Survivor loaded = Survivor.instance;
             AssetBundle bundle = Bundle();
             AssetBundle.Serve(bundlePath, bundle);
+            Asset.loadedBundles.Remove("drogozassetbundle");
             Directory.CreateDirectory(Path.GetDirectoryName(bankPath));
             File.WriteAllBytes(bankPath, SoundBank());
             try
@@ -177,7 +177,7 @@ namespace DrogozSurvivor.Tests
             {
                 AssetBundle.Serve(bundlePath, null);
                 File.Delete(bankPath);
-                ((System.Collections.IDictionary)typeof(Asset).GetField("loadedBundles", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+                Asset.loadedBundles.Remove("drogozassetbundle");
                 Survivor.instance = loaded;
                 Game.Skin = 0;
             }

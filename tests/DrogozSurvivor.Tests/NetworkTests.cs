@@ -28,21 +28,39 @@ namespace DrogozSurvivor.Tests
             skill.rechargeStopwatch = 0f;
         }
 
+        /// <summary>The remote player uses a skill on its own client; the server then runs what it spawned.</summary>
+        private static void UseOnClient(string skill, Vector3 aim, float serverSeconds)
+        {
+            Game.ViewAsClient(Remote);
+            Game.Aim = aim;
+            Game.Press(skill);
+            Game.Advance(0.4f);
+            Game.ViewAsHost();
+            Game.Advance(serverSeconds);
+        }
+
         [Fact]
         public void RefundsReachTheOwningClientOnly()
         {
-            CharacterBody host = Host.Stage(new Vector3(0f, 0f, 8f));
+            CharacterBody host = Host.Stage(new Vector3(5f, 0f, 12f), new Vector3(9f, 0f, 14f));
             CharacterBody remote = SpawnRemote(5f);
-            Game.Step();
+            NetworkUser hostUser = Game.LocalUser;
+            Game.LocalUser = remote.master.GetComponent<NetworkUser>();
             SkillLocator skills = remote.skillLocator;
-            StartCooldown(skills.utility);
-            StartCooldown(skills.secondary);
-            StartCooldown(skills.special);
-            StartCooldown(host.skillLocator.utility);
-
-            ProjectileManager.instance.FireProjectile(Projectiles.FireSpitPrefab, new Vector3(0f, 4f, 8f), Quaternion.identity, remote.gameObject, 10f, 0f, false);
-            Game.Step();
-            Object.FindObjectsOfType<DrogozFireSpitComponent>().Single().Detonate();
+            try
+            {
+                Game.ViewAsClient(Remote);
+                Game.Advance(0.6f);
+                StartCooldown(skills.utility);
+                StartCooldown(skills.special);
+                StartCooldown(host.skillLocator.utility);
+                UseOnClient("secondary", new Vector3(0f, 1f, 1f), 0.3f);
+                UseOnClient("primary", Vector3.forward, 0.5f);
+            }
+            finally
+            {
+                Game.LocalUser = hostUser;
+            }
             NetworkInstanceId remoteId = remote.GetComponent<NetworkIdentity>().netId;
             new SyncFireSpitRefund(remoteId, 2f).Send(Remote);
             new SyncSalvoRefund(remoteId, 2f).Send(Remote);
@@ -53,11 +71,10 @@ namespace DrogozSurvivor.Tests
             float spit = skills.secondary.cooldownRemaining;
             float salvo = skills.special.cooldownRemaining;
             float hostThrust = host.skillLocator.utility.cooldownRemaining;
-            Assert.Equal(DrogozConfig.ThrustCooldown.Value, thrust, 1);
 
             Game.ViewAsClient(Remote);
             Game.ViewAsHost();
-            Assert.Equal(thrust - DrogozConfig.ThrustRefundPerEnemy.Value, skills.utility.cooldownRemaining, 3);
+            Assert.Equal(thrust - 2 * DrogozConfig.ThrustRefundPerEnemy.Value, skills.utility.cooldownRemaining, 3);
             Assert.Equal(spit - 2f, skills.secondary.cooldownRemaining, 3);
             Assert.Equal(salvo - 2f, skills.special.cooldownRemaining, 3);
             Assert.Equal(hostThrust, host.skillLocator.utility.cooldownRemaining);

@@ -3,7 +3,8 @@ using UnityEngine;
 namespace DrogozSurvivor.Modules.Characters
 {
     /// <summary>
-    /// What Prefabs.CreateBodyPrefab copies onto a new body: its name, tokens, looks and base stats.
+    /// What Prefabs.CreateBodyPrefab copies onto a new body: its name, tokens, looks, base stats
+    /// and camera depth. sortPosition is not copied.
     /// </summary>
     internal class BodyInfo
     {
