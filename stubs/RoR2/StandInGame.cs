@@ -1,9 +1,8 @@
-// Stand-in for the game's run (RoR2): boots the loader and the content, starts a stage with the local
-// player's survivor and some enemies, feeds the player's keys and steps time. The example and the
-// tests drive the game through this class.
+// Stand-in for the game's run (RoR2): boots the loader and the content, opens character select,
+// starts a stage with the local player's survivor and some enemies, feeds the player's keys and steps
+// time. The example and the tests drive the game through this class.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using BepInEx;
@@ -14,6 +13,7 @@ using RoR2.CharacterAI;
 using RoR2.ContentManagement;
 using RoR2.Projectile;
 using RoR2.Skills;
+using RoR2.UI;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -195,37 +195,25 @@ namespace StandIn
             NetworkingAPI.Flush();
         }
 
+        /// <summary>Character select: a canvas with the local user's event system and the loadout panel, built for the survivor he prefers.</summary>
+        public static LoadoutPanelController OpenCharacterSelect()
+        {
+            GameObject canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
+            GameObject panelObject = new GameObject("LoadoutPanel", typeof(RectTransform));
+            panelObject.transform.SetParent(canvas.transform, false);
+            panelObject.AddComponent<MPEventSystemLocator>();
+            MPEventSystemLocator.main = new GameObject("EventSystem").AddComponent<MPEventSystem>();
+            MPEventSystemLocator.main.localUser = new RoR2.LocalUser { currentNetworkUser = LocalUser };
+            LoadoutPanelController panel = panelObject.AddComponent<LoadoutPanelController>();
+            panel.Rebuild();
+            return panel;
+        }
+
         /// <summary>A command runs inside a frame, so what it destroys is gone before the next step.</summary>
         public static void Submit(string command)
         {
             RoR2.Console.instance.SubmitCmd(LocalUser, command);
             Engine.FlushDestroy();
-        }
-
-        private static string Number(float value) => value.ToString("0.##", CultureInfo.InvariantCulture);
-
-        private static string Skill(string label, GenericSkill skill) =>
-            skill ? label + "=" + skill.stock + "/" + skill.maxStock + (skill.cooldownRemaining > 0f ? " cd " + Number(skill.cooldownRemaining) : "") : label + "=-";
-
-        /// <summary>One line of what the player sees.</summary>
-        public static string Hud()
-        {
-            CharacterBody body = Player;
-            if (!body) return "no player";
-            CharacterMotor motor = body.characterMotor;
-            SkillLocator skills = body.skillLocator;
-            Component booster = body.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().Name == "DrogozBooster");
-            PropertyInfo fuel = booster ? booster.GetType().GetProperty("Fuel") : null;
-            IEnumerable<string> buffs = Enumerable.Range(0, BuffCatalog.buffCount).Where(i => body.GetBuffCount((BuffIndex)i) > 0).Select(i => BuffCatalog.GetBuffDef((BuffIndex)i).name);
-            EntityStateMachine weapon = EntityStateMachine.FindByCustomName(body.gameObject, "Weapon");
-            return "pos " + body.transform.position.ToString("0.0") +
-                " vel " + (motor ? motor.velocity.ToString("0.0") : "-") +
-                " hp " + Number(body.healthComponent.health) + "/" + Number(body.maxHealth) +
-                " fuel " + (fuel != null ? Number((float)fuel.GetValue(booster)) : "-") +
-                " | " + Skill("primary", skills.primary) + " " + Skill("secondary", skills.secondary) + " " + Skill("utility", skills.utility) + " " + Skill("special", skills.special) +
-                " | state " + (weapon && weapon.state != null ? weapon.state.GetType().Name : "-") +
-                " | buffs [" + string.Join(", ", buffs) + "]" +
-                " | enemies [" + string.Join(", ", Enemies.Select(e => e ? Number(e.healthComponent.health) : "gone")) + "]";
         }
     }
 }

@@ -1,6 +1,10 @@
 // Stand-in for the game's UI (RoR2.UI): the loadout panel, the game's buttons and texts, tooltips,
 // the event system and the UI layer stack.
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using RoR2.Skills;
+using StandIn;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -110,7 +114,10 @@ namespace RoR2.UI
         public MPEventSystem eventSystem => main;
     }
 
-    /// <summary>Rows of the character's loadout, one per skill slot, each from the game's row prefab.</summary>
+    /// <summary>
+    /// Rows of the character's loadout, each from the game's row prefab: one per skill slot with a
+    /// button per variant, then one for the skins. A click picks that choice for the next spawn.
+    /// </summary>
     public class LoadoutPanelController : MonoBehaviour
     {
         public LanguageTextMeshController hoverTextDescription;
@@ -137,6 +144,41 @@ namespace RoR2.UI
                 Transform label = row.transform.Find("SlotLabel");
                 LanguageTextMeshController controller = label ? label.GetComponent<LanguageTextMeshController>() : null;
                 if (controller) controller.token = string.IsNullOrEmpty(skill.loadoutTitleToken) ? "LOADOUT_SKILL_" + skill.skillName.ToUpperInvariant() : skill.loadoutTitleToken;
+                SkillDef[] variants = skill.skillFamily ? skill.skillFamily.variants.Select(v => v.skillDef).ToArray() : Array.Empty<SkillDef>();
+                AddChoices(row, variants.Select(d => d.skillName).ToArray(), variants.Select(d => d.skillNameToken).ToArray(), variants.Select(d => d.icon).ToArray(),
+                    Game.Loadout.TryGetValue(skill.skillName, out int picked) ? picked : 0, choice => Game.Loadout[skill.skillName] = choice);
+            }
+            Transform model = body.modelLocator ? body.modelLocator.modelTransform : null;
+            ModelSkinController skins = model ? model.GetComponent<ModelSkinController>() : null;
+            if (!skins || skins.skins.Length == 0) return;
+            GameObject skinRow = Instantiate(rowPrefab, transform);
+            skinRow.name = "Row Skin";
+            LanguageTextMeshController skinLabel = skinRow.transform.Find("SlotLabel").GetComponent<LanguageTextMeshController>();
+            skinLabel.token = "LOADOUT_SKIN";
+            AddChoices(skinRow, skins.skins.Select(s => s.name).ToArray(), skins.skins.Select(s => s.nameToken).ToArray(), skins.skins.Select(s => s.icon).ToArray(),
+                (int)Game.Skin, choice => Game.Skin = (uint)choice);
+        }
+
+        /// <summary>One button per choice, named after it and titled with its token; the row's highlight sits on the picked one.</summary>
+        private static void AddChoices(GameObject row, string[] names, string[] tokens, Sprite[] icons, int picked, Action<int> pick)
+        {
+            Transform container = row.transform.Find("ButtonContainer");
+            Transform highlight = row.transform.Find("ButtonSelectionHighlight, Checkbox");
+            GameObject buttonPrefab = LegacyResourcesAPI.Load<GameObject>("Prefabs/UI/Loadout/LoadoutButton");
+            for (int i = container.childCount - 1; i >= 0; i--) DestroyImmediate(container.GetChild(i).gameObject);
+            for (int i = 0; i < names.Length; i++)
+            {
+                int choice = i;
+                GameObject button = Instantiate(buttonPrefab, container);
+                button.name = names[i];
+                button.GetComponent<Image>().sprite = icons[i];
+                button.AddComponent<TooltipProvider>().overrideTitleText = Language.GetString(tokens[i]);
+                button.GetComponent<HGButton>().onClick.AddListener(() =>
+                {
+                    pick(choice);
+                    highlight.SetParent(button.transform, false);
+                });
+                if (i == picked) highlight.SetParent(button.transform, false);
             }
         }
     }

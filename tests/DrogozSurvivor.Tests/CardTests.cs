@@ -19,19 +19,11 @@ namespace DrogozSurvivor.Tests
             return loadout;
         }
 
-        /// <summary>The character select screen: a canvas holding the loadout panel of the local user, who prefers Drogoz.</summary>
+        /// <summary>The character select screen of the local user, who prefers Drogoz.</summary>
         private static LoadoutPanelController OpenLoadoutPanel()
         {
             Host.Stage();
-            GameObject canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
-            GameObject panelObject = new GameObject("LoadoutPanel", typeof(RectTransform));
-            panelObject.transform.SetParent(canvas.transform, false);
-            panelObject.AddComponent<MPEventSystemLocator>();
-            MPEventSystemLocator.main = new GameObject("EventSystem").AddComponent<MPEventSystem>();
-            MPEventSystemLocator.main.localUser = new LocalUser { currentNetworkUser = Game.LocalUser };
-            LoadoutPanelController panel = panelObject.AddComponent<LoadoutPanelController>();
-            panel.Rebuild();
-            return panel;
+            return Game.OpenCharacterSelect();
         }
 
         /// <summary>The first object of that name below the root, depth first.</summary>

@@ -12,6 +12,25 @@ namespace DrogozSurvivor.Tests
     public class StartTests
     {
         [Fact]
+        public void ExampleCharacterSelectPicksDragonPunchForTheNextStage()
+        {
+            Host.Boot();
+            StringWriter output = new StringWriter();
+            try
+            {
+                Example.Program.Run(new StringReader("select\nclick DrogozDragonPunch\nclick Nothing\nplay\nspecial\n"), output);
+            }
+            finally
+            {
+                Game.Loadout.Clear();
+            }
+            string[] lines = output.ToString().Split('\n');
+            Assert.Contains(lines, line => line.Contains("* DrogozDragonPunch: Dragon Punch"));
+            Assert.Contains(lines, line => line == "No button named \"Nothing\" is shown.");
+            Assert.Contains("state DragonPunch", lines.Last(line => line.StartsWith("pos")));
+        }
+
+        [Fact]
         public void ConfigFileGivesDefaultsAndIsReadBack()
         {
             Host.Boot();
