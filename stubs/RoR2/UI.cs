@@ -139,29 +139,29 @@ namespace RoR2.UI
             if (!body || !rowPrefab) return;
             foreach (GenericSkill skill in body.GetComponents<GenericSkill>())
             {
-                GameObject row = Instantiate(rowPrefab, transform);
-                row.name = "Row " + skill.skillName;
-                Transform label = row.transform.Find("SlotLabel");
-                LanguageTextMeshController controller = label ? label.GetComponent<LanguageTextMeshController>() : null;
-                if (controller) controller.token = string.IsNullOrEmpty(skill.loadoutTitleToken) ? "LOADOUT_SKILL_" + skill.skillName.ToUpperInvariant() : skill.loadoutTitleToken;
                 SkillDef[] variants = skill.skillFamily ? skill.skillFamily.variants.Select(v => v.skillDef).ToArray() : Array.Empty<SkillDef>();
-                AddChoices(row, variants.Select(d => d.skillName).ToArray(), variants.Select(d => d.skillNameToken).ToArray(), variants.Select(d => d.icon).ToArray(),
+                AddRow(rowPrefab, skill.skillName, string.IsNullOrEmpty(skill.loadoutTitleToken) ? "LOADOUT_SKILL_" + skill.skillName.ToUpperInvariant() : skill.loadoutTitleToken,
+                    variants.Select(d => d.skillName).ToArray(), variants.Select(d => d.skillNameToken).ToArray(), variants.Select(d => d.icon).ToArray(),
                     Game.Loadout.TryGetValue(skill.skillName, out int picked) ? picked : 0, choice => Game.Loadout[skill.skillName] = choice);
             }
             Transform model = body.modelLocator ? body.modelLocator.modelTransform : null;
             ModelSkinController skins = model ? model.GetComponent<ModelSkinController>() : null;
             if (!skins || skins.skins.Length == 0) return;
-            GameObject skinRow = Instantiate(rowPrefab, transform);
-            skinRow.name = "Row Skin";
-            LanguageTextMeshController skinLabel = skinRow.transform.Find("SlotLabel").GetComponent<LanguageTextMeshController>();
-            skinLabel.token = "LOADOUT_SKIN";
-            AddChoices(skinRow, skins.skins.Select(s => s.name).ToArray(), skins.skins.Select(s => s.nameToken).ToArray(), skins.skins.Select(s => s.icon).ToArray(),
+            AddRow(rowPrefab, "Skin", "LOADOUT_SKIN", skins.skins.Select(s => s.name).ToArray(), skins.skins.Select(s => s.nameToken).ToArray(), skins.skins.Select(s => s.icon).ToArray(),
                 (int)Game.Skin, choice => Game.Skin = (uint)choice);
         }
 
-        /// <summary>One button per choice, named after it and titled with its token; the row's highlight sits on the picked one.</summary>
-        private static void AddChoices(GameObject row, string[] names, string[] tokens, Sprite[] icons, int picked, Action<int> pick)
+        /// <summary>
+        /// A row titled with its token, holding one button per choice, named after it and titled with
+        /// its token; the row's highlight sits on the picked one.
+        /// </summary>
+        private void AddRow(GameObject rowPrefab, string slot, string titleToken, string[] names, string[] tokens, Sprite[] icons, int picked, Action<int> pick)
         {
+            GameObject row = Instantiate(rowPrefab, transform);
+            row.name = "Row " + slot;
+            Transform label = row.transform.Find("SlotLabel");
+            LanguageTextMeshController controller = label ? label.GetComponent<LanguageTextMeshController>() : null;
+            if (controller) controller.token = titleToken;
             Transform container = row.transform.Find("ButtonContainer");
             Transform highlight = row.transform.Find("ButtonSelectionHighlight, Checkbox");
             GameObject buttonPrefab = LegacyResourcesAPI.Load<GameObject>("Prefabs/UI/Loadout/LoadoutButton");
