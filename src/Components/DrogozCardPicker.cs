@@ -112,10 +112,14 @@ namespace DrogozSurvivor.Components
         private void Build()
         {
             // The full-screen dimmer is itself a button, so a click outside the column closes
-            // without saving. Its navigation is None so gamepad selection never lands on it.
-            Image overlay = gameObject.AddComponent<Image>();
+            // without saving. Its navigation is None so gamepad selection never lands on it. It
+            // sits behind the column rather than above it, so a click inside the column never
+            // bubbles up to it.
+            GameObject dimmer = NewRect("Dimmer", transform);
+            Stretch((RectTransform)dimmer.transform, Vector2.zero);
+            Image overlay = dimmer.AddComponent<Image>();
             overlay.color = new Color(0f, 0f, 0f, .5f);
-            Button overlayButton = gameObject.AddComponent<Button>();
+            Button overlayButton = dimmer.AddComponent<Button>();
             overlayButton.targetGraphic = overlay;
             overlayButton.transition = Selectable.Transition.None;
             overlayButton.onClick = new Button.ButtonClickedEvent();
@@ -370,7 +374,9 @@ namespace DrogozSurvivor.Components
             Stretch((RectTransform)backing.transform, Vector2.zero);
             Image image = backing.AddComponent<Image>();
             image.color = new Color(.16f, .17f, .19f, 1f);
-            image.raycastTarget = false;
+            // The backing takes the clicks that land in the column's gaps, so they don't fall
+            // through to the dimmer.
+            image.raycastTarget = true;
             backing.AddComponent<LayoutElement>().ignoreLayout = true;
             if (!plateSprite) return;
             GameObject edge = NewRect("Edge", backing.transform);

@@ -69,5 +69,11 @@ namespace DrogozSurvivor.Components
 
             if (t >= 1f) Destroy(gameObject);
         }
+
+        private void OnDestroy()
+        {
+            // The material instance from Awake belongs to this flash alone.
+            if (material) Destroy(material);
+        }
     }
 }

@@ -421,10 +421,9 @@ namespace DrogozSurvivor.Modules
         }
 
         /// <summary>
-        /// For the two curve modes the scale becomes the curve multiplier, replacing whatever
-        /// multiplier the source had rather than multiplying it. Constant modes are multiplied
-        /// directly, so a constant start speed of 4 at scale 0.25 becomes 1. Any other mode comes
-        /// back unchanged.
+        /// For the two curve modes the source's curve multiplier is multiplied by the scale.
+        /// Constant modes are multiplied directly, so a constant start speed of 4 at scale 0.25
+        /// becomes 1. Any other mode comes back unchanged.
         /// </summary>
         private static ParticleSystem.MinMaxCurve ScaleMinMaxCurve(ParticleSystem.MinMaxCurve source, float scale)
         {
@@ -435,9 +434,9 @@ namespace DrogozSurvivor.Modules
                 case ParticleSystemCurveMode.TwoConstants:
                     return new ParticleSystem.MinMaxCurve(source.constantMin * scale, source.constantMax * scale);
                 case ParticleSystemCurveMode.Curve:
-                    return new ParticleSystem.MinMaxCurve(scale, source.curve);
+                    return new ParticleSystem.MinMaxCurve(source.curveMultiplier * scale, source.curve);
                 case ParticleSystemCurveMode.TwoCurves:
-                    return new ParticleSystem.MinMaxCurve(scale, source.curveMin, source.curveMax);
+                    return new ParticleSystem.MinMaxCurve(source.curveMultiplier * scale, source.curveMin, source.curveMax);
             }
             return source;
         }

@@ -123,8 +123,9 @@ namespace DrogozSurvivor.SkillStates
         {
             base.FixedUpdate();
 
-            // Only the server freezes and fades the model; the overlay below has transmit off.
-            if (!NetworkServer.active)
+            // Every machine with a client freezes and fades its own copy of the model; the overlay
+            // below has transmit off.
+            if (!NetworkClient.active)
             {
                 return;
             }

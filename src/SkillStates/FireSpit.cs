@@ -8,8 +8,8 @@ using UnityEngine;
 namespace DrogozSurvivor.SkillStates
 {
     /// <summary>
-    /// Secondary that spits one fire projectile from the head after a fixed 0.15 s delay, then
-    /// returns to main when the cast duration ends.
+    /// Secondary that spits one fire projectile from the head after a fixed 0.15 s delay, or at
+    /// the end of a shorter cast, then returns to main when the cast duration ends.
     /// </summary>
     public class FireSpit : BaseSkillState
     {
@@ -41,7 +41,7 @@ namespace DrogozSurvivor.SkillStates
                 return;
             }
 
-            if (!fired && fixedAge >= FireDelay)
+            if (!fired && fixedAge >= Mathf.Min(FireDelay, duration))
             {
                 fired = true;
                 Fire();

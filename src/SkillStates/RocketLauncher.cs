@@ -9,7 +9,8 @@ namespace DrogozSurvivor.SkillStates
 {
     /// <summary>
     /// Primary fire. It plays a shoot gesture, using the booster clip when airborne, and fires one
-    /// rocket after 0.12 s. It holds the state for the fire interval scaled by attack speed.
+    /// rocket after 0.12 s, or at the end of a shorter state. It holds the state for the fire
+    /// interval scaled by attack speed.
     /// </summary>
     public class RocketLauncher : BaseSkillState
     {
@@ -47,7 +48,7 @@ namespace DrogozSurvivor.SkillStates
                 return;
             }
 
-            if (!fired && fixedAge >= FireDelay)
+            if (!fired && fixedAge >= Mathf.Min(FireDelay, duration))
             {
                 fired = true;
                 Fire();

@@ -5,6 +5,7 @@ using RoR2;
 using RoR2.CharacterAI;
 using StandIn;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 
 namespace DrogozSurvivor.Tests
@@ -55,8 +56,11 @@ namespace DrogozSurvivor.Tests
             Assert.NotEmpty(RocketTests.HitsOn(player));
         }
 
-        [Fact]
-        public void KilledDrogozKeepsHisBodyAndFadesOut()
+        /// <summary>The fade is local to each machine, so a client watching fades its own copy too.</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void KilledDrogozKeepsHisBodyAndFadesOut(bool watchedFromAClient)
         {
             CharacterBody player = Host.Stage();
             player.healthComponent.TakeDamage(new DamageInfo { damage = 10000f, position = player.corePosition });
@@ -65,11 +69,19 @@ namespace DrogozSurvivor.Tests
             Assert.False(player.characterMotor.enabled);
 
             Renderer[] renderers = player.modelLocator.modelTransform.GetComponentsInChildren<Renderer>(true);
-            Game.Advance(2.2f);
-            Assert.True(renderers.All(r => r.enabled));
-            Game.Advance(0.6f);
-            Assert.True(player);
-            Assert.True(renderers.All(r => !r.enabled));
+            if (watchedFromAClient) Game.ViewAsClient(new NetworkConnection(1));
+            try
+            {
+                Game.Advance(2.2f);
+                Assert.True(renderers.All(r => r.enabled));
+                Game.Advance(0.6f);
+                Assert.True(player);
+                Assert.True(renderers.All(r => !r.enabled));
+            }
+            finally
+            {
+                Game.ViewAsHost();
+            }
         }
 
         [Fact]

@@ -31,6 +31,22 @@ namespace DrogozSurvivor.Tests
             Assert.Empty(HitsOn(player));
         }
 
+        /// <summary>At attack speed 8 the rocket's 0.85 s and the spit's 0.35 s states end before their fixed fire delays.</summary>
+        [Fact]
+        public void RocketAndSpitStillFireWhenAttackSpeedEndsTheStateBeforeTheDelay()
+        {
+            CharacterBody player = Host.Stage(new Vector3(0f, 0f, 8f));
+            player.baseAttackSpeed = 8f;
+            player.RecalculateStats();
+            Game.Press("primary");
+            Game.Advance(0.5f);
+            Assert.Single(HitsOn(Game.Enemies[0]));
+
+            Game.Press("secondary");
+            Game.Advance(0.7f);
+            Assert.Equal(2, HitsOn(Game.Enemies[0]).Length);
+        }
+
         [Fact]
         public void RocketAtHisFeetLaunchesAndHurtsDrogoz()
         {

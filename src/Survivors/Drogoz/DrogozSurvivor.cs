@@ -1496,8 +1496,10 @@ namespace DrogozSurvivor.Survivors.Drogoz
                 bounds.Encapsulate(renderers[i].bounds);
             }
 
+            // The shift is in the parent's space; a model without a parent moves in world space.
             Vector3 localPosition = displayModelObject.transform.localPosition;
-            localPosition.y -= bounds.min.y / Mathf.Max(0.01f, displayPrefab.transform.lossyScale.y);
+            Transform modelParent = displayModelObject.transform.parent;
+            localPosition.y -= bounds.min.y / Mathf.Max(0.01f, modelParent ? modelParent.lossyScale.y : 1f);
             displayModelObject.transform.localPosition = localPosition;
         }
 
