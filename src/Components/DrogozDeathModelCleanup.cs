@@ -21,7 +21,7 @@ namespace DrogozSurvivor.Components
                 return;
             }
 
-            if ((bool)characterModel)
+            if (characterModel)
             {
                 characterModel.enabled = false;
             }

@@ -296,7 +296,7 @@ namespace DrogozSurvivor.SkillStates {
             // The sweep covers one tick of travel, at least 0.5 units, so fast flight cannot pass
             // a target between ticks. Example: speed 60 × 0.02s gives 1.2.
             float distance = Mathf.Max(0.5f, CurrentFlightSpeed() * Time.fixedDeltaTime);
-            int mask = (int)LayerIndex.entityPrecise.mask;
+            int mask = LayerIndex.entityPrecise.mask;
             RaycastHit[] hits = Physics.SphereCastAll(
                 origin,
                 radius,

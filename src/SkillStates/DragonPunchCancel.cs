@@ -11,7 +11,7 @@ namespace DrogozSurvivor.SkillStates
             base.OnEnter();
             // Only the authority sends the cancel request and leaves the state. Other instances do
             // nothing here.
-            if (!base.isAuthority)
+            if (!isAuthority)
             {
                 return;
             }

@@ -29,43 +29,43 @@ namespace DrogozSurvivor.SkillStates
             base.OnEnter();
             Log.Debug("Animation", "DrogozDeathState entered");
 
-            if ((bool)characterMotor)
+            if (characterMotor)
             {
                 characterMotor.enabled = false;
             }
 
-            if ((bool)characterBody)
+            if (characterBody)
             {
-                if ((bool)characterBody.equipmentSlot)
+                if (characterBody.equipmentSlot)
                 {
                     characterBody.equipmentSlot.enabled = false;
                 }
 
-                if ((bool)characterBody.skillLocator)
+                if (characterBody.skillLocator)
                 {
                     characterBody.skillLocator.enabled = false;
                 }
             }
 
             DrogozBooster booster = GetComponent<DrogozBooster>();
-            if ((bool)booster)
+            if (booster)
             {
                 booster.StopForDeath();
             }
 
             DrogozBoosterAudio boosterAudio = GetComponent<DrogozBoosterAudio>();
-            if ((bool)boosterAudio)
+            if (boosterAudio)
             {
                 boosterAudio.StopForDeath();
             }
 
             Animator animator = GetModelAnimator();
-            if ((bool)animator && animator.runtimeAnimatorController)
+            if (animator && animator.runtimeAnimatorController)
             {
                 AnimationClip[] clips = animator.runtimeAnimatorController.animationClips;
                 for (int i = 0; i < clips.Length; i++)
                 {
-                    if ((bool)clips[i] && clips[i].name == "Death")
+                    if (clips[i] && clips[i].name == "Death")
                     {
                         // Floor of 0.1s so a zero-length clip still gives the animation a moment,
                         // e.g. length 0 gives 0.1.
@@ -81,14 +81,14 @@ namespace DrogozSurvivor.SkillStates
         /// </summary>
         public override void OnExit()
         {
-            if ((bool)characterBody)
+            if (characterBody)
             {
-                if ((bool)characterBody.equipmentSlot)
+                if (characterBody.equipmentSlot)
                 {
                     characterBody.equipmentSlot.enabled = true;
                 }
 
-                if ((bool)characterBody.skillLocator)
+                if (characterBody.skillLocator)
                 {
                     characterBody.skillLocator.enabled = true;
                 }
@@ -135,7 +135,7 @@ namespace DrogozSurvivor.SkillStates
             {
                 animatorStopped = true;
                 Animator animator = GetModelAnimator();
-                if ((bool)animator)
+                if (animator)
                 {
                     // Disabling the animator holds the last pose of the death clip.
                     animator.enabled = false;

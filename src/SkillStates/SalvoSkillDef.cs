@@ -25,7 +25,7 @@ namespace DrogozSurvivor.SkillStates
             var cooldown = base.GetRechargeInterval(skillSlot);
             var body = skillSlot.characterBody;
             var misc = body ? body.GetComponent<DrogozMiscComponent>() : null;
-            if ((bool)misc && misc.HasReignOfTerror)
+            if (misc && misc.HasReignOfTerror)
             {
                 // Negative config values are clamped so the reduction never lengthens the
                 // cooldown. The result floors at 0.5s, so an 8s base minus 10s gives 0.5s.
@@ -39,7 +39,7 @@ namespace DrogozSurvivor.SkillStates
         {
             var body = skillSlot.characterBody;
             var component = body ? body.GetComponent<DrogozSalvoModeComponent>() : null;
-            return (bool)component && component.IsActive;
+            return component && component.IsActive;
         }
 
         private static bool HasPrimaryAmmoOrReign(GenericSkill skillSlot)
@@ -51,7 +51,7 @@ namespace DrogozSurvivor.SkillStates
             }
 
             var misc = body.GetComponent<DrogozMiscComponent>();
-            if ((bool)misc && misc.HasReignOfTerror)
+            if (misc && misc.HasReignOfTerror)
             {
                 return true;
             }

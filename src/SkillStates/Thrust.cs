@@ -30,7 +30,7 @@ namespace DrogozSurvivor.SkillStates
                 DrogozCards.HealEmergencyFlare(characterBody);
 
                 var booster = GetComponent<DrogozBooster>();
-                if ((bool)booster)
+                if (booster)
                 {
                     booster.ForceFlightAnimation();
                     // The effect lasts at least 1s, even when the thrust itself is shorter.
@@ -42,7 +42,7 @@ namespace DrogozSurvivor.SkillStates
                     booster.SetFuel(booster.Fuel + booster.FuelCapacity * refillPercent);
                 }
 
-                if ((bool)characterMotor)
+                if (characterMotor)
                 {
                     var cardMultiplier = DrogozCards.GetThrustForceMultiplier(characterBody);
                     characterMotor.ApplyForce(Vector3.up * 6f * cardMultiplier, true, false);
@@ -109,7 +109,7 @@ namespace DrogozSurvivor.SkillStates
         /// </summary>
         public static bool ReduceCooldown(CharacterBody body, float seconds)
         {
-            if (!(bool)body || seconds <= 0f || !body.skillLocator)
+            if (!body || seconds <= 0f || !body.skillLocator)
             {
                 return false;
             }
