@@ -156,19 +156,19 @@ namespace DrogozSurvivor.Components
             validationLabel = Label(panelRect, "Fill all 5 slots and use 15 / 15 points.", 18f, 28f, new Color(1f, .65f, .25f));
             Label(panelRect, "Equipped slots", 18f, 28f, new Color(.85f, .85f, .85f));
             Transform slotRow = IconRow(panelRect, 140f);
-            slotButtons = new HGButton[5];
-            slotRankLabels = new HGTextMeshProUGUI[5];
+            slotButtons = new HGButton[SlotCount];
+            slotRankLabels = new HGTextMeshProUGUI[SlotCount];
             for (int i = 0; i < slotButtons.Length; i++)
             {
                 // Each listener needs its own copy of the loop index; capturing i directly would
                 // give every button the final value.
                 int slot = i;
                 HGButton button = IconButton(slotRow, editIcon, "Empty slot", "Choose a card for slot " + (slot + 1) + ".", () => Show(slot));
-                ((Object)((Component)button).gameObject).name = "Equipped Slot " + (slot + 1);
-                ((Component)button).GetComponent<LayoutElement>().preferredWidth = 104f;
-                ((Component)button).GetComponent<LayoutElement>().preferredHeight = 104f;
-                OverlayLabel(((Component)button).transform, (slot + 1).ToString(), 16f, 20f, TextAlignmentOptions.Top, new Color(.9f, .9f, .9f), true).text = (slot + 1).ToString();
-                slotRankLabels[slot] = OverlayLabel(((Component)button).transform, "R0", 18f, 24f, TextAlignmentOptions.Bottom, bodyColor, false);
+                button.gameObject.name = "Equipped Slot " + (slot + 1);
+                button.GetComponent<LayoutElement>().preferredWidth = 104f;
+                button.GetComponent<LayoutElement>().preferredHeight = 104f;
+                OverlayLabel(button.transform, (slot + 1).ToString(), 16f, 20f, TextAlignmentOptions.Top, new Color(.9f, .9f, .9f), true).text = (slot + 1).ToString();
+                slotRankLabels[slot] = OverlayLabel(button.transform, "R0", 18f, 24f, TextAlignmentOptions.Bottom, bodyColor, false);
                 slotButtons[slot] = button;
             }
 
@@ -178,7 +178,7 @@ namespace DrogozSurvivor.Components
             minusButton = TextButton(rankRow, "Minus", 110f, () => ChangeRank(-1), "Decrease rank", "Lower the rank by one. Rank one clears the slot.");
             rankLabel = Label(rankRow, "R0", 22f, 48f, bodyColor);
             rankLabel.alignment = TextAlignmentOptions.Center;
-            ((Component)rankLabel).GetComponent<LayoutElement>().preferredWidth = 120f;
+            rankLabel.GetComponent<LayoutElement>().preferredWidth = 120f;
             plusButton = TextButton(rankRow, "Plus", 100f, () => ChangeRank(1), "Increase rank", "Raise the rank by one, up to rank " + MaxRank + ".");
             clearButton = TextButton(rankRow, "Clear", 150f, ClearActiveSlot, "Clear slot", "Remove the card from this slot.");
             BuildCatalog(panelRect);
@@ -220,14 +220,14 @@ namespace DrogozSurvivor.Components
                     while (catalogRows.Count <= rowIndex)
                         catalogRows.Add(new List<Entry>());
                     HGButton button = IconButton(grid.transform, card.Icon ? card.Icon : editIcon, card.Name, card.Description, () => Pick(card.Id));
-                    ((Object)((Component)button).gameObject).name = "Card: " + card.Name;
-                    LayoutElement element = ((Component)button).GetComponent<LayoutElement>();
-                    if (!element) element = ((Component)button).gameObject.AddComponent<LayoutElement>();
+                    button.gameObject.name = "Card: " + card.Name;
+                    LayoutElement element = button.GetComponent<LayoutElement>();
+                    if (!element) element = button.gameObject.AddComponent<LayoutElement>();
                     element.minWidth = 0f;
                     element.minHeight = 0f;
                     element.preferredWidth = 128f;
                     element.preferredHeight = 128f;
-                    OverlayLabel(((Component)button).transform, card.Name, 14f, 30f, TextAlignmentOptions.Bottom, Color.white, false);
+                    OverlayLabel(button.transform, card.Name, 14f, 30f, TextAlignmentOptions.Bottom, Color.white, false);
                     Entry entry = new Entry { Card = card, Button = button };
                     entries.Add(entry);
                     catalogRows[rowIndex].Add(entry);
@@ -237,11 +237,11 @@ namespace DrogozSurvivor.Components
                 Label(grid.transform, "No loadout cards are available.", 18f, 40f, Color.white);
         }
 
-        private HGButton IconButton(Transform parent, Sprite icon, string title, string description, UnityEngine.Events.UnityAction onClick)
+        private HGButton IconButton(Transform parent, Sprite icon, string title, string description, UnityAction onClick)
         {
             HGButton button = Instantiate(loadoutButtonPrefab, parent).GetComponent<HGButton>();
-            if (!button) button = ((Component)button).gameObject.AddComponent<HGButton>();
-            if (!((Component)button).GetComponent<LayoutElement>()) ((Component)button).gameObject.AddComponent<LayoutElement>();
+            if (!button) button = button.gameObject.AddComponent<HGButton>();
+            if (!button.GetComponent<LayoutElement>()) button.gameObject.AddComponent<LayoutElement>();
             button.onClick = new Button.ButtonClickedEvent();
             button.onClick.AddListener(onClick);
             button.updateTextOnHover = false;
@@ -255,10 +255,10 @@ namespace DrogozSurvivor.Components
             return button;
         }
 
-        private MPButton TextButton(Transform parent, string text, float width, UnityEngine.Events.UnityAction onClick, string tooltipTitle, string tooltipBody)
+        private MPButton TextButton(Transform parent, string text, float width, UnityAction onClick, string tooltipTitle, string tooltipBody)
         {
             GameObject buttonObject = Instantiate(menuButtonPrefab ? menuButtonPrefab : loadoutButtonPrefab, parent);
-            ((Object)buttonObject).name = text;
+            buttonObject.name = text;
             MPButton button = buttonObject.GetComponent<MPButton>();
             if (!button) button = buttonObject.AddComponent<MPButton>();
             button.onClick = new Button.ButtonClickedEvent();
@@ -309,14 +309,14 @@ namespace DrogozSurvivor.Components
             // plain text object as the fallback.
             Transform template = rowPrefab.transform.Find("SlotLabel");
             GameObject holder = template
-                ? Instantiate(((Component)template).gameObject, parent, false)
+                ? Instantiate(template.gameObject, parent, false)
                 : new GameObject("Label", typeof(RectTransform));
             if (!template)
             {
                 holder.transform.SetParent(parent, false);
                 holder.AddComponent<HGTextMeshProUGUI>();
             }
-            ((Object)holder).name = "Label";
+            holder.name = "Label";
             Stretch((RectTransform)holder.transform, Vector2.zero);
             HGTextMeshProUGUI label = holder.GetComponent<HGTextMeshProUGUI>();
             MakePlainText(label);
@@ -401,8 +401,8 @@ namespace DrogozSurvivor.Components
         {
             Transform frame = rowPrefab.transform.Find("ButtonSelectionHighlight, Checkbox");
             if (!frame) return null;
-            GameObject copy = Instantiate(((Component)frame).gameObject);
-            ((Object)copy).name = "Selection Frame";
+            GameObject copy = Instantiate(frame.gameObject);
+            copy.name = "Selection Frame";
             copy.SetActive(false);
             return (RectTransform)copy.transform;
         }
@@ -470,7 +470,7 @@ namespace DrogozSurvivor.Components
             // empty.
             if (eventSystem == null || eventSystem.currentInputSource != MPEventSystem.InputSource.Gamepad) return;
             Entry selected = FindEntry(ActiveCardId());
-            GameObject target = selected != null ? ((Component)selected.Button).gameObject : ((Component)slotButtons[active]).gameObject;
+            GameObject target = selected != null ? selected.Button.gameObject : slotButtons[active].gameObject;
             eventSystem.SetSelectedObject(target);
         }
 
@@ -569,7 +569,7 @@ namespace DrogozSurvivor.Components
                 SetTooltip(slotButtons[i], card != null ? card.Name : "Empty slot",
                     card != null ? card.Description + "\nRank " + rank + " of " + MaxRank + "." : "Choose a card for slot " + (i + 1) + ".", bodyColor);
                 slotRankLabels[i].text = rank > 0 ? "R" + rank : "+";
-                LayoutElement layout = ((Component)slotButtons[i]).GetComponent<LayoutElement>();
+                LayoutElement layout = slotButtons[i].GetComponent<LayoutElement>();
                 layout.preferredWidth = 112f;
                 layout.preferredHeight = 112f;
                 Dim(slotButtons[i], isActiveSlot ? 1f : .65f);
@@ -586,7 +586,7 @@ namespace DrogozSurvivor.Components
             closeButton.interactable = true;
             // The close button doubles as Save once the loadout is complete. CloseOrSave re-checks
             // completeness at click time.
-            SetButtonText(((Component)closeButton).gameObject, loadout.IsComplete() ? "Save" : "Close");
+            SetButtonText(closeButton.gameObject, loadout.IsComplete() ? "Save" : "Close");
             SetTooltip(closeButton, loadout.IsComplete() ? "Save" : "Close", loadout.IsComplete() ? "Save this complete loadout and close the picker." : "Close without saving. Fill all five slots and use exactly 15 points to save.", bodyColor);
             int filled = 0;
             for (int i = 0; i < loadout.Slots.Length; i++)
@@ -635,21 +635,21 @@ namespace DrogozSurvivor.Components
             if (!frame) return;
             if (!button)
             {
-                ((Component)frame).gameObject.SetActive(false);
+                frame.gameObject.SetActive(false);
                 return;
             }
-            frame.SetParent(((Component)button).transform, false);
+            frame.SetParent(button.transform, false);
             frame.SetAsFirstSibling();
             frame.anchorMin = Vector2.zero;
             frame.anchorMax = Vector2.one;
             frame.offsetMin = new Vector2(4f, 4f);
             frame.offsetMax = new Vector2(-4f, -4f);
-            foreach (Graphic graphic in ((Component)frame).GetComponentsInChildren<Graphic>(true))
+            foreach (Graphic graphic in frame.GetComponentsInChildren<Graphic>(true))
             {
                 graphic.raycastTarget = false;
                 graphic.color = bodyColor;
             }
-            ((Component)frame).gameObject.SetActive(true);
+            frame.gameObject.SetActive(true);
         }
 
         private static void SetIcon(Selectable button, Sprite icon)
@@ -662,10 +662,10 @@ namespace DrogozSurvivor.Components
 
         private static void SetTooltip(Selectable button, string title, string description, Color color)
         {
-            TooltipProvider provider = ((Component)button).GetComponent<TooltipProvider>();
+            TooltipProvider provider = button.GetComponent<TooltipProvider>();
             // The existing provider is reused, so repeated Refresh calls update the text instead
             // of adding providers.
-            if (!provider) provider = ((Component)button).gameObject.AddComponent<TooltipProvider>();
+            if (!provider) provider = button.gameObject.AddComponent<TooltipProvider>();
             provider.titleColor = color;
             provider.overrideTitleText = title;
             provider.overrideBodyText = description;
@@ -673,9 +673,9 @@ namespace DrogozSurvivor.Components
 
         private static GameObject NewRect(string name, Transform parent)
         {
-            GameObject object_ = new GameObject(name, typeof(RectTransform));
-            object_.transform.SetParent(parent, false);
-            return object_;
+            GameObject rectObject = new GameObject(name, typeof(RectTransform));
+            rectObject.transform.SetParent(parent, false);
+            return rectObject;
         }
 
         private static void Stretch(RectTransform rect, Vector2 offsets)
