@@ -61,7 +61,7 @@ namespace DrogozSurvivor.Components
             // the FixedUpdate retry.
             loadout = valid ? value.Clone() : new CardLoadout();
             initialized = true;
-            Log.Debug("Loadouts", $"{name} loadout accepted={valid} requestedPoints={(value != null ? value.TotalPoints() : 0)}/{15} requested={Describe(value)} active={Describe(loadout)}");
+            Log.Debug("Loadouts", $"{name} loadout accepted={valid} requestedPoints={(value != null ? value.TotalPoints() : 0)}/{CardLoadout.PointBudget} requested={Describe(value)} active={Describe(loadout)}");
         }
 
         static string Describe(CardLoadout value)

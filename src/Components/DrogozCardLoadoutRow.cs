@@ -69,8 +69,8 @@ namespace DrogozSurvivor.Components
                 AlignWithVanillaRows(panel, root, layout);
             }
 
-            slotButtons = new HGButton[5];
-            rankLabels = new HGTextMeshProUGUI[5];
+            slotButtons = new HGButton[CardLoadout.SlotCount];
+            rankLabels = new HGTextMeshProUGUI[CardLoadout.SlotCount];
             for (int i = 0; i < slotButtons.Length; i++)
             {
                 // Each listener captures its own copy of the index. Capturing i would make every
@@ -292,8 +292,8 @@ namespace DrogozSurvivor.Components
                         title = card != null ? card.Name : cardId;
                         description = card != null ? card.Description : string.Empty;
                         // The shown rank is clamped, so a stored 7 reads "Rank 5 of 5".
-                        description += "\nRank " + Mathf.Clamp(rank, 1, 5)
-                            + " of " + 5 + ".";
+                        description += "\nRank " + Mathf.Clamp(rank, 1, CardLoadout.MaxRank)
+                            + " of " + CardLoadout.MaxRank + ".";
                     }
                     else
                     {
@@ -310,7 +310,7 @@ namespace DrogozSurvivor.Components
                     if (rankLabels[i])
                     {
                         // Empty slots compute "R1" too, but the label is hidden for them.
-                        rankLabels[i].text = "R" + Mathf.Clamp(rank, 1, 5);
+                        rankLabels[i].text = "R" + Mathf.Clamp(rank, 1, CardLoadout.MaxRank);
                         rankLabels[i].gameObject.SetActive(filled);
                     }
                 }

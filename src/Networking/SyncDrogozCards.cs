@@ -14,27 +14,27 @@ namespace DrogozSurvivor.Networking
         private NetworkInstanceId bodyNetId;
 
         // Per-slot codes parallel to DrogozSurvivor.Modules.CardLoadout.Slots.
-        private byte[] cardIndices = new byte[5];
-        private byte[] ranks = new byte[5];
+        private byte[] cardIndices = new byte[CardLoadout.SlotCount];
+        private byte[] ranks = new byte[CardLoadout.SlotCount];
 
         public SyncDrogozCards() { }
 
         public SyncDrogozCards(NetworkInstanceId bodyNetId, CardLoadout loadout)
         {
             this.bodyNetId = bodyNetId;
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < CardLoadout.SlotCount; i++)
             {
                 CardSlot s = loadout != null && loadout.Slots != null ? loadout.Slots[i] : null;
                 int idx = s != null ? DrogozCardCatalog.IndexOf(s.CardId) : -1;
                 cardIndices[i] = (byte)(idx >= 0 ? idx : byte.MaxValue);
-                ranks[i] = (byte)(s != null ? Mathf.Clamp(s.Rank, 0, 5) : 0);
+                ranks[i] = (byte)(s != null ? Mathf.Clamp(s.Rank, 0, CardLoadout.MaxRank) : 0);
             }
         }
 
         public void Serialize(NetworkWriter writer)
         {
             writer.Write(bodyNetId);
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < CardLoadout.SlotCount; i++)
             {
                 writer.Write(cardIndices[i]);
                 writer.Write(ranks[i]);
@@ -44,7 +44,7 @@ namespace DrogozSurvivor.Networking
         public void Deserialize(NetworkReader reader)
         {
             bodyNetId = reader.ReadNetworkId();
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < CardLoadout.SlotCount; i++)
             {
                 cardIndices[i] = reader.ReadByte();
                 ranks[i] = reader.ReadByte();
@@ -63,7 +63,7 @@ namespace DrogozSurvivor.Networking
                 loadout = bodyObject.AddComponent<DrogozCardLoadoutComponent>();
 
             CardLoadout parsed = new CardLoadout();
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < CardLoadout.SlotCount; i++)
             {
                 int cardIdx = cardIndices[i];
                 int rank = ranks[i];
