@@ -234,7 +234,7 @@ namespace DrogozSurvivor.Components
                     // Refund is 0.25 s per rank, capped at 5 s per spit. At rank 2 each enemy
                     // gives 0.5 s, so ten enemies reach the cap.
                     float availableRefund = Mathf.Max(
-                        0f, 5f - cooldownRefundUsed);
+                        0f, DrogozCards.ScentTrailRefundCap - cooldownRefundUsed);
                     float refund = Mathf.Min(
                         refundPerRank * DrogozCards.GetRank(owner, "scent_trail"),
                         availableRefund);

@@ -142,7 +142,7 @@ namespace DrogozSurvivor.Modules
                 int rank = GetRank(body, "booster_capacity");
                 if (rank > 0)
                 {
-                    args.moveSpeedMultAdd += SpitfireSpeedPerRank * rank;
+                    args.moveSpeedMultAdd += 0.10f * rank;
                 }
             }
 
@@ -215,12 +215,11 @@ namespace DrogozSurvivor.Modules
                 return;
             }
 
-            // The buff lasts SpitfireSpeedDuration (3 s). The 5% per rank reduction itself is
-            // applied in HandleTakeDamage.
-            body.AddTimedBuff(thrustPlatingBuff, SpitfireSpeedDuration);
+            // The buff lasts 3 s. The 5% per rank reduction itself is applied in HandleTakeDamage.
+            body.AddTimedBuff(thrustPlatingBuff, 3f);
             Log.Debug("Buffs",
                 FormattableString.Invariant(
-                    $"Survival applied body={body.name} rank={rank} reduction={0.05f * rank:0.00} duration={SpitfireSpeedDuration:0.#}s buffIndex={thrustPlatingBuff.buffIndex} hasIcon={thrustPlatingBuff.iconSprite != null}"));
+                    $"Survival applied body={body.name} rank={rank} reduction={0.05f * rank:0.00} duration=3s buffIndex={thrustPlatingBuff.buffIndex} hasIcon={thrustPlatingBuff.iconSprite != null}"));
         }
 
         internal static void HealEmergencyFlare(CharacterBody body)
@@ -292,7 +291,7 @@ namespace DrogozSurvivor.Modules
             // A negative config value is clamped to 0. The card then scales it by 10% per rank, so
             // rank 2 gives 1.2× the config value.
             float multiplier = Mathf.Max(0f, DrogozConfig.ThrustForceMultiplier.Value)
-                                * (1f + (DrogozCards.SpitfireSpeedPerRank * rank));
+                                * (1f + (0.10f * rank));
 
             if (rank > 0)
             {
@@ -320,7 +319,7 @@ namespace DrogozSurvivor.Modules
                 return false;
             }
 
-            loadout.NextScentTrailTime = Time.time + DrogozCards.ScentTrailCooldown;
+            loadout.NextScentTrailTime = Time.time + ScentTrailCooldown;
             Log.Debug(
                 "Abilities",
                 FormattableString.Invariant($"Scent Trail detonation started body={owner.name} rank={rank} cooldown={ScentTrailCooldown:0.0}s cap={ScentTrailRefundCap:0.0}s"));
@@ -420,7 +419,7 @@ namespace DrogozSurvivor.Modules
                 return false;
             }
 
-            loadout.NextConcussiveTime = Time.time + DrogozCards.ConcussiveCooldown;
+            loadout.NextConcussiveTime = Time.time + ConcussiveCooldown;
             SetStateOnHurt.SetStunOnObject(victim.gameObject, 0.5f);
             Log.Debug("Abilities",
                 FormattableString.Invariant($"Concussive Round stunned target={victim.name} duration=0.5s cooldown={ConcussiveCooldown:0.0}s"));
@@ -604,10 +603,10 @@ namespace DrogozSurvivor.Modules
             int baskRank = GetRank(owner, "bask");
             if (baskRank > 0)
             {
-                // Total Bask healing from kills is capped at 10% of max health, using the 0.10
-                // constant. The running total lives in the caller's healPercentUsed. At rank 3 the
-                // first kill heals 6%, the second 4%, and later kills nothing.
-                float amount = Mathf.Min(0.02f * baskRank, Mathf.Max(0f, SpitfireSpeedPerRank - healPercentUsed));
+                // Total Bask healing from kills is capped at 10% of max health. The running total
+                // lives in the caller's healPercentUsed. At rank 3 the first kill heals 6%, the
+                // second 4%, and later kills nothing.
+                float amount = Mathf.Min(0.02f * baskRank, Mathf.Max(0f, 0.10f - healPercentUsed));
                 if (amount > 0f)
                 {
                     healPercentUsed += amount;
@@ -624,7 +623,7 @@ namespace DrogozSurvivor.Modules
                     heal.AddHeal(owner.maxHealth * amount, 0.5f);
                     Log.Debug(
                         "Buffs",
-                        FormattableString.Invariant($"Bask Dragon Punch heal body={owner.name} rank={baskRank} percent={amount:0.00} used={healPercentUsed:0.00}/{SpitfireSpeedPerRank:0.00}"));
+                        FormattableString.Invariant($"Bask Dragon Punch heal body={owner.name} rank={baskRank} percent={amount:0.00} used={healPercentUsed:0.00}/0.10"));
                 }
             }
 
@@ -650,10 +649,10 @@ namespace DrogozSurvivor.Modules
                 return;
             }
 
-            owner.AddTimedBuff(spitfireBuff, 3f);
+            owner.AddTimedBuff(spitfireBuff, SpitfireSpeedDuration);
             Log.Debug(
                 "Buffs",
-                FormattableString.Invariant($"Spitfire Dragon Punch aftermath speed body={owner.name} rank={rank} bonus={SpitfireSpeedPerRank * rank:0.00} duration={3f:0.0}s"));
+                FormattableString.Invariant($"Spitfire Dragon Punch aftermath speed body={owner.name} rank={rank} bonus={SpitfireSpeedPerRank * rank:0.00} duration={SpitfireSpeedDuration:0.0}s"));
         }
 
         internal static void HealFromSalvo(CharacterBody owner)
@@ -667,7 +666,7 @@ namespace DrogozSurvivor.Modules
 
             // 1% of max health per rank per hit, capped at 10% in total. The usage is tracked on
             // the Salvo component.
-            float amount = Mathf.Min(0.01f * rank, Mathf.Max(0f, SpitfireSpeedPerRank - salvo.CardHealPercentUsed));
+            float amount = Mathf.Min(0.01f * rank, Mathf.Max(0f, 0.10f - salvo.CardHealPercentUsed));
             if (amount <= 0f)
             {
                 return;
@@ -681,7 +680,7 @@ namespace DrogozSurvivor.Modules
 
             Log.Debug(
                 "Buffs",
-                FormattableString.Invariant($"Bask healing body={owner.name} rank={rank} percent={amount:0.00} used={salvo.CardHealPercentUsed:0.00}/{SpitfireSpeedPerRank:0.00} buff={(baskBuff ? baskBuff.buffIndex.ToString() : "none")}"));
+                FormattableString.Invariant($"Bask healing body={owner.name} rank={rank} percent={amount:0.00} used={salvo.CardHealPercentUsed:0.00}/0.10 buff={(baskBuff ? baskBuff.buffIndex.ToString() : "none")}"));
             DrogozHealOverTime heal = owner.gameObject.GetComponent<DrogozHealOverTime>();
             if (!heal)
             {
@@ -756,7 +755,7 @@ namespace DrogozSurvivor.Modules
                     if (hyperBoostRank > 0)
                     {
                         // 10% per rank, capped at 50%, which is reached at rank 5.
-                        float reduction = Mathf.Min(0.50f, DrogozCards.SpitfireSpeedPerRank * hyperBoostRank);
+                        float reduction = Mathf.Min(0.50f, 0.10f * hyperBoostRank);
                         float before = damageInfo.damage;
                         damageInfo.damage *= 1f - reduction;
                         Log.Debug("Buffs",

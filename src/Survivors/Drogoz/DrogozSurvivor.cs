@@ -162,7 +162,7 @@ namespace DrogozSurvivor.Survivors.Drogoz
                 "Arm all loaded rockets over 1 second. Press Primary to fire them in a rapid barrage for <style=cIsDamage>" +
                 Percent(DrogozConfig.SalvoDamage.Value) + " damage</style> each. " +
                 "Salvo deals " + Percent(DrogozConfig.SalvoShieldBonus.Value) + " extra damage to shields and barriers. " +
-                "Every Salvo hit reduces cooldown by " + Number(0.225f) + "s, capped at " + Number(4.5f) + "s per barrage.");
+                "Every Salvo hit reduces cooldown by " + Number(DrogozCards.SalvoBaseRefundPerHit) + "s, capped at " + Number(DrogozCards.SalvoBaseRefundCap) + "s per barrage.");
             Language.Add("PERSONAL_DROGOZ_SPECIAL_DRAGON_PUNCH_NAME", "Dragon Punch");
             Language.Add("PERSONAL_DROGOZ_SPECIAL_DRAGON_PUNCH_DESCRIPTION",
                 "Channel for " + Number(DrogozConfig.DragonPunchChannel.Value) +
@@ -186,8 +186,8 @@ namespace DrogozSurvivor.Survivors.Drogoz
             Language.Add("PERSONAL_DROGOZ_SALVO_BARRAGE_DESCRIPTION",
                 "<style=cIsUtility>Agile</style>. Fire the armed Salvo barrage for <style=cIsDamage>" +
                 Percent(DrogozConfig.SalvoDamage.Value) + " damage</style> each. Every hit reduces Salvo cooldown by " +
-                Number(0.225f) + "s, capped at " +
-                Number(4.5f) +
+                Number(DrogozCards.SalvoBaseRefundPerHit) + "s, capped at " +
+                Number(DrogozCards.SalvoBaseRefundCap) +
                 "s. Reload starts after the barrage.");
             Language.Add("PERSONAL_DROGOZ_KEYWORD_HEAT_SHIELDING",
                 "<style=cKeywordName>Heat Shielding</style><style=cSub>Gain " +
