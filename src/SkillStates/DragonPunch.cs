@@ -101,8 +101,8 @@ namespace DrogozSurvivor.SkillStates {
         }
 
         private void PlayChannelAnimation() {
-            bool grounded = characterMotor && !characterMotor.isGrounded;
-            PlayCrossfade("FullBody, Override", grounded ? "DragonPunchChannelAir" : "DragonPunchChannel", 0.1f);
+            bool airborne = characterMotor && !characterMotor.isGrounded;
+            PlayCrossfade("FullBody, Override", airborne ? "DragonPunchChannelAir" : "DragonPunchChannel", 0.1f);
         }
 
         private void FreezeCharacter() {
@@ -762,8 +762,8 @@ namespace DrogozSurvivor.SkillStates {
                 float pitch = Mathf.Asin(Mathf.Clamp(aimDirection.y / magnitude, -1f, 1f)) * Mathf.Rad2Deg;
                 // Pitch within ±6° reads as level. Beyond that, each 64° maps to 1. Example: 38°
                 // gives 0.5, -20° gives -0.22, and anything past 70° clamps to 1.
-                float deadzone = Mathf.Abs(pitch) <= 6f ? 0f : (pitch - Mathf.Sign(pitch) * 6f) / 64f;
-                aim = new Vector2(0f, Mathf.Clamp(deadzone, -1f, 1f));
+                float aimY = Mathf.Abs(pitch) <= 6f ? 0f : (pitch - Mathf.Sign(pitch) * 6f) / 64f;
+                aim = new Vector2(0f, Mathf.Clamp(aimY, -1f, 1f));
             }
 
             cachedAnimator.SetFloat("AimX", aim.x);
