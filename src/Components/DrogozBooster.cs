@@ -1,3 +1,4 @@
+using DrogozSurvivor.Modules;
 using RoR2;
 using UnityEngine;
 
@@ -55,7 +56,7 @@ namespace DrogozSurvivor.Components
             body = GetComponent<CharacterBody>();
             // Floored at 1 so capacity is never zero, which would break FuelPercent and the
             // reactivation threshold.
-            baseFuelCapacity = Mathf.Max(1f, DrogozSurvivor.Modules.DrogozConfig.BoosterFuelCapacity.Value);
+            baseFuelCapacity = Mathf.Max(1f, DrogozConfig.BoosterFuelCapacity.Value);
             FuelCapacity = baseFuelCapacity;
             Fuel = FuelCapacity;
             wasGrounded = true;
@@ -85,7 +86,7 @@ namespace DrogozSurvivor.Components
             // The lockout lifts once fuel reaches this fraction of capacity. For example, capacity
             // 100 and 0.3 make the booster usable again at 30 fuel. With 0 it lifts on the next
             // step.
-            float reactivation = Mathf.Clamp01(DrogozSurvivor.Modules.DrogozConfig.BoosterReactivationPercent.Value);
+            float reactivation = Mathf.Clamp01(DrogozConfig.BoosterReactivationPercent.Value);
             if (fuelLockout && Fuel >= FuelCapacity * reactivation)
             {
                 fuelLockout = false;
@@ -127,32 +128,32 @@ namespace DrogozSurvivor.Components
                 jumpReleaseRequired = false;
                 boosterDelayUntil = 0f;
             }
-            bool booster = boostRequested && !jumpReleaseRequired && !fuelLockout && !grounded && Fuel > 0.001f && Time.time >= boosterDelayUntil;
+            bool boosting = boostRequested && !jumpReleaseRequired && !fuelLockout && !grounded && Fuel > 0.001f && Time.time >= boosterDelayUntil;
             // Air control is changed whenever the body is airborne, not only while boosting.
-            SetMomentumMode(!grounded, booster);
+            SetMomentumMode(!grounded, boosting);
 
-            if (booster)
+            if (boosting)
             {
                 IsBoosting = true;
                 // A pulsed reduction of 0.25 scales the drain to 0.75 of its rate until the pulse
                 // ends.
                 float fuelEfficiencyScale = Time.time < fuelEfficiencyUntil ? 1f - Mathf.Clamp01(fuelEfficiencyReduction) : 1f;
-                Fuel = Mathf.Max(0f, Fuel - Mathf.Max(0f, DrogozSurvivor.Modules.DrogozConfig.BoosterFuelDrainRate.Value) * fuelEfficiencyScale * deltaTime);
+                Fuel = Mathf.Max(0f, Fuel - Mathf.Max(0f, DrogozConfig.BoosterFuelDrainRate.Value) * fuelEfficiencyScale * deltaTime);
                 lastFuelUseTime = Time.time;
 
                 DrogozMiscComponent misc = GetComponent<DrogozMiscComponent>();
                 bool wyrmJets = misc && misc.HasWyrmJets;
-                float verticalSpeedScale = wyrmJets ? Mathf.Max(1f, DrogozSurvivor.Modules.DrogozConfig.WyrmJetsVerticalSpeedMultiplier.Value) : 1f;
-                float verticalAccelScale = wyrmJets ? Mathf.Max(1f, DrogozSurvivor.Modules.DrogozConfig.WyrmJetsVerticalAccelerationMultiplier.Value) : 1f;
-                float steeringScale = (wyrmJets ? Mathf.Max(1f, DrogozSurvivor.Modules.DrogozConfig.WyrmJetsSteeringMultiplier.Value) : 1f) * DrogozSurvivor.Modules.DrogozCards.GetBoosterControlMultiplier(body);
-                float maxLiftSpeed = Mathf.Max(0f, DrogozSurvivor.Modules.DrogozConfig.BoosterMaxLiftSpeed.Value * verticalSpeedScale);
+                float verticalSpeedScale = wyrmJets ? Mathf.Max(1f, DrogozConfig.WyrmJetsVerticalSpeedMultiplier.Value) : 1f;
+                float verticalAccelScale = wyrmJets ? Mathf.Max(1f, DrogozConfig.WyrmJetsVerticalAccelerationMultiplier.Value) : 1f;
+                float steeringScale = (wyrmJets ? Mathf.Max(1f, DrogozConfig.WyrmJetsSteeringMultiplier.Value) : 1f) * DrogozCards.GetBoosterControlMultiplier(body);
+                float maxLiftSpeed = Mathf.Max(0f, DrogozConfig.BoosterMaxLiftSpeed.Value * verticalSpeedScale);
                 float verticalVelocity = motor.velocity.y;
                 if (verticalVelocity < maxLiftSpeed)
                 {
                     // Lift is capped at the gap to maxLiftSpeed, so vertical speed only climbs up
                     // to the cap. The mass factor is floored at 0.01 so a zero mass cannot cancel
                     // the push.
-                    float verticalSpeedToAdd = Mathf.Min(Mathf.Max(0f, DrogozSurvivor.Modules.DrogozConfig.BoosterLiftAcceleration.Value * verticalAccelScale) * deltaTime, maxLiftSpeed - verticalVelocity);
+                    float verticalSpeedToAdd = Mathf.Min(Mathf.Max(0f, DrogozConfig.BoosterLiftAcceleration.Value * verticalAccelScale) * deltaTime, maxLiftSpeed - verticalVelocity);
                     motor.ApplyForce(Vector3.up * verticalSpeedToAdd * Mathf.Max(0.01f, motor.mass), alwaysApply: true, disableAirControlUntilCollision: false);
 
                     Vector3 velocity = motor.velocity;
@@ -177,12 +178,12 @@ namespace DrogozSurvivor.Components
                     float horizontalSpeed = horizontalVelocity.magnitude;
                     if (horizontalSpeed < maxHorizontalSpeed)
                     {
-                        float acceleration = Mathf.Min(Mathf.Max(0f, DrogozSurvivor.Modules.DrogozConfig.BoosterHorizontalAcceleration.Value) * deltaTime, maxHorizontalSpeed - horizontalSpeed);
+                        float acceleration = Mathf.Min(Mathf.Max(0f, DrogozConfig.BoosterHorizontalAcceleration.Value) * deltaTime, maxHorizontalSpeed - horizontalSpeed);
                         motor.ApplyForce(input * acceleration * Mathf.Max(0.01f, motor.mass), alwaysApply: true, disableAirControlUntilCollision: false);
                     }
                     else if (horizontalSpeed > 0.0001f)
                     {
-                        float acceleration = Mathf.Max(0f, DrogozSurvivor.Modules.DrogozConfig.BoosterHorizontalAcceleration.Value) * steeringScale * deltaTime;
+                        float acceleration = Mathf.Max(0f, DrogozConfig.BoosterHorizontalAcceleration.Value) * steeringScale * deltaTime;
                         Vector3 steeredVelocity = horizontalVelocity + input * acceleration;
                         // Steering may keep an existing overspeed but never adds to it. The drag
                         // step below is what reduces overspeed.
@@ -192,9 +193,9 @@ namespace DrogozSurvivor.Components
                             steeredVelocity = steeredVelocity.normalized * allowedSpeed;
                         }
 
-                        // 0.017453292 converts degrees per second into the radians that
+                        // Deg2Rad converts degrees per second into the radians that
                         // RotateTowards takes. A magnitude delta of 0 leaves speed unchanged.
-                        float steeringSpeed = Mathf.Max(0f, DrogozSurvivor.Modules.DrogozConfig.BoosterSteeringSpeed.Value) * steeringScale * 0.017453292f * deltaTime;
+                        float steeringSpeed = Mathf.Max(0f, DrogozConfig.BoosterSteeringSpeed.Value) * steeringScale * Mathf.Deg2Rad * deltaTime;
                         Vector3 direction = Vector3.RotateTowards(steeredVelocity, input * horizontalSpeed, steeringSpeed, 0f);
                         motor.velocity = new Vector3(direction.x, motor.velocity.y, direction.z);
                     }
@@ -208,10 +209,10 @@ namespace DrogozSurvivor.Components
                 if (currentHorizontalSpeed > maxHorizontalSpeed)
                 {
                     // The +0.01 keeps the divisor in the progress formula above zero.
-                    float fullDragSpeed = Mathf.Max(maxHorizontalSpeed + 0.01f, DrogozSurvivor.Modules.DrogozConfig.BoosterOverspeedDragFullSpeed.Value);
+                    float fullDragSpeed = Mathf.Max(maxHorizontalSpeed + 0.01f, DrogozConfig.BoosterOverspeedDragFullSpeed.Value);
                     float progress = Mathf.Clamp01((currentHorizontalSpeed - maxHorizontalSpeed) / (fullDragSpeed - maxHorizontalSpeed));
-                    float minDrag = Mathf.Max(0f, DrogozSurvivor.Modules.DrogozConfig.BoosterOverspeedDrag.Value);
-                    float maxDrag = Mathf.Max(minDrag, DrogozSurvivor.Modules.DrogozConfig.BoosterOverspeedDragMax.Value);
+                    float minDrag = Mathf.Max(0f, DrogozConfig.BoosterOverspeedDrag.Value);
+                    float maxDrag = Mathf.Max(minDrag, DrogozConfig.BoosterOverspeedDragMax.Value);
                     float dragAmount = Mathf.Lerp(minDrag, maxDrag, progress * progress) * deltaTime;
                     float draggedSpeed = Mathf.MoveTowards(currentHorizontalSpeed, maxHorizontalSpeed, dragAmount);
                     currentHorizontalVelocity = currentHorizontalVelocity.normalized * draggedSpeed;
@@ -233,15 +234,15 @@ namespace DrogozSurvivor.Components
                 IsBoosting = false;
             }
 
-            float refillDelay = Mathf.Max(0f, DrogozSurvivor.Modules.DrogozConfig.BoosterFuelRefillDelay.Value);
+            float refillDelay = Mathf.Max(0f, DrogozConfig.BoosterFuelRefillDelay.Value);
             // No refill while boosting or within the delay after the last use. Ground and air
             // refill rates are scaled separately.
             if (!IsBoosting && Time.time - lastFuelUseTime >= refillDelay)
             {
                 float refillMultiplier = grounded
-                    ? Mathf.Max(0f, DrogozSurvivor.Modules.DrogozConfig.BoosterGroundRefillMultiplier.Value)
-                    : Mathf.Max(0f, DrogozSurvivor.Modules.DrogozConfig.BoosterAirRefillMultiplier.Value);
-                float refillRate = Mathf.Max(0f, DrogozSurvivor.Modules.DrogozConfig.BoosterFuelRefillRate.Value) * refillMultiplier;
+                    ? Mathf.Max(0f, DrogozConfig.BoosterGroundRefillMultiplier.Value)
+                    : Mathf.Max(0f, DrogozConfig.BoosterAirRefillMultiplier.Value);
+                float refillRate = Mathf.Max(0f, DrogozConfig.BoosterFuelRefillRate.Value) * refillMultiplier;
                 Fuel = Mathf.Min(FuelCapacity, Fuel + refillRate * deltaTime);
             }
 
@@ -252,7 +253,7 @@ namespace DrogozSurvivor.Components
 
         private void ReportSpeed()
         {
-            if (!DrogozSurvivor.Modules.DrogozConfig.IsDebugTagEnabled("Booster") || !body || !motor || !body.hasEffectiveAuthority || Time.unscaledTime < nextSpeedReport)
+            if (!DrogozConfig.IsDebugTagEnabled("Booster") || !body || !motor || !body.hasEffectiveAuthority || Time.unscaledTime < nextSpeedReport)
             {
                 return;
             }
@@ -271,7 +272,7 @@ namespace DrogozSurvivor.Components
                 + $" grounded={motor.isGrounded} moveSpeed={body.moveSpeed.ToString("0.0")}"
                 + " baseMoveSpeed=" + body.baseMoveSpeed.ToString("0.0")
                 + " airControl=" + motor.airControl.ToString("0.00")
-                + " control=" + DrogozSurvivor.Modules.DrogozCards.GetBoosterControlMultiplier(body).ToString("0.00"));
+                + " control=" + DrogozCards.GetBoosterControlMultiplier(body).ToString("0.00"));
         }
 
         /// <summary>
@@ -281,18 +282,18 @@ namespace DrogozSurvivor.Components
         /// </summary>
         private float GetMaxHorizontalSpeed()
         {
-            float maxSpeed = Mathf.Max(0f, DrogozSurvivor.Modules.DrogozConfig.BoosterMaxHorizontalSpeed.Value);
+            float maxSpeed = Mathf.Max(0f, DrogozConfig.BoosterMaxHorizontalSpeed.Value);
             if (body.baseMoveSpeed > 0.0001f)
             {
                 float moveSpeedRatio = Mathf.Max(1f, body.moveSpeed / body.baseMoveSpeed);
-                float effectiveness = Mathf.Clamp01(DrogozSurvivor.Modules.DrogozConfig.BoosterMoveSpeedBonusEffectiveness.Value);
+                float effectiveness = Mathf.Clamp01(DrogozConfig.BoosterMoveSpeedBonusEffectiveness.Value);
                 maxSpeed *= 1f + (moveSpeedRatio - 1f) * effectiveness;
             }
 
             DrogozMiscComponent misc = GetComponent<DrogozMiscComponent>();
             if (misc && misc.HasWyrmJets)
             {
-                maxSpeed *= Mathf.Max(1f, DrogozSurvivor.Modules.DrogozConfig.WyrmJetsHorizontalSpeedMultiplier.Value);
+                maxSpeed *= Mathf.Max(1f, DrogozConfig.WyrmJetsHorizontalSpeedMultiplier.Value);
             }
 
             return maxSpeed;
@@ -312,8 +313,8 @@ namespace DrogozSurvivor.Components
             int extraJumps = 0;
             if (body.inventory)
             {
-                extraJumps += body.inventory.GetItemCountEffective(RoR2.RoR2Content.Items.Feather);
-                int rechargeableJumpStacks = RoR2.DLC4Content.Items.RechargeableJump ? body.inventory.GetItemCountEffective(RoR2.DLC4Content.Items.RechargeableJump) : 0;
+                extraJumps += body.inventory.GetItemCountEffective(RoR2Content.Items.Feather);
+                int rechargeableJumpStacks = DLC4Content.Items.RechargeableJump ? body.inventory.GetItemCountEffective(DLC4Content.Items.RechargeableJump) : 0;
                 if (rechargeableJumpStacks > 0)
                 {
                     // RechargeableJump counts 1 plus 2 per stack, so 2 stacks give 5.
@@ -330,7 +331,7 @@ namespace DrogozSurvivor.Components
 
             lastExtraJumps = extraJumps;
             float oldCapacity = FuelCapacity;
-            FuelCapacity = baseFuelCapacity + extraJumps * Mathf.Max(0f, DrogozSurvivor.Modules.DrogozConfig.BoosterFuelPerExtraJump.Value);
+            FuelCapacity = baseFuelCapacity + extraJumps * Mathf.Max(0f, DrogozConfig.BoosterFuelPerExtraJump.Value);
             // Gaining capacity adds the difference as fuel. Losing capacity only clamps the
             // current fuel.
             if (FuelCapacity > oldCapacity)
@@ -363,8 +364,8 @@ namespace DrogozSurvivor.Components
                 }
 
                 float controlMultiplier = boosting
-                    ? DrogozSurvivor.Modules.DrogozConfig.BoosterAirControlMultiplier.Value
-                    : DrogozSurvivor.Modules.DrogozConfig.NormalAirControlMultiplier.Value;
+                    ? DrogozConfig.BoosterAirControlMultiplier.Value
+                    : DrogozConfig.NormalAirControlMultiplier.Value;
                 // Air control is divided by the move-speed ratio, so twice base speed halves it.
                 // The result is clamped to 0..1.
                 motor.airControl = Mathf.Clamp01(controlMultiplier * GetSpeedBonusDampeningScale());
@@ -474,7 +475,7 @@ namespace DrogozSurvivor.Components
         /// </summary>
         private void OnGUI()
         {
-            if (!DrogozSurvivor.Modules.DrogozConfig.BoosterShowFuelHud.Value || !body || !body.isPlayerControlled || !body.hasEffectiveAuthority || PauseManager.isPaused)
+            if (!DrogozConfig.BoosterShowFuelHud.Value || !body || !body.isPlayerControlled || !body.hasEffectiveAuthority || PauseManager.isPaused)
             {
                 return;
             }

@@ -1,3 +1,4 @@
+using DrogozSurvivor.Modules;
 using RoR2;
 using UnityEngine;
 
@@ -53,7 +54,7 @@ namespace DrogozSurvivor.Components
             // The volume scale is re-read every 0.25 s of unscaled time rather than every frame.
             if (Time.unscaledTime >= nextVolumeUpdate)
             {
-                cachedVolumeScale = DrogozSurvivor.Modules.DrogozSounds.GetVolumeScale();
+                cachedVolumeScale = DrogozSounds.GetVolumeScale();
                 nextVolumeUpdate = Time.unscaledTime + 0.25f;
             }
             if (source)
@@ -82,10 +83,10 @@ namespace DrogozSurvivor.Components
             if (playing)
             {
                 // A clip is picked at random each time the loop starts.
-                if (DrogozSurvivor.Modules.DrogozSounds.UseWwise && clips != null && clips.Length > 0)
+                if (DrogozSounds.UseWwise && clips != null && clips.Length > 0)
                 {
                     string clip = clips[UnityEngine.Random.Range(0, clips.Length)];
-                    DrogozSurvivor.Modules.DrogozSounds.ApplyWwiseDefaultVolume(gameObject);
+                    DrogozSounds.ApplyWwiseDefaultVolume(gameObject);
                     playingId = RoR2.Util.PlaySound(clip, gameObject);
                     Log.Debug("Audio", "Drogoz booster loop started: " + clip);
                 }

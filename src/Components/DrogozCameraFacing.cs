@@ -1,3 +1,4 @@
+using DrogozSurvivor.Modules;
 using RoR2;
 using UnityEngine;
 
@@ -57,7 +58,7 @@ namespace DrogozSurvivor.Components
 
             // Aiming is forced only on the authoritative instance when RoR2 facing is off.
             // Otherwise any forced value is restored.
-            bool shouldForce = !DrogozSurvivor.Modules.DrogozConfig.UseRoR2Facing.Value && Util.HasEffectiveAuthority(body.gameObject);
+            bool shouldForce = !DrogozConfig.UseRoR2Facing.Value && Util.HasEffectiveAuthority(body.gameObject);
             if (shouldForce)
             {
                 body.alwaysAim = true;
@@ -72,7 +73,7 @@ namespace DrogozSurvivor.Components
 
         private void LateUpdate()
         {
-            if (!body || !body.healthComponent || !body.healthComponent.alive || !locator || !locator.modelTransform || DrogozSurvivor.Modules.DrogozConfig.UseRoR2Facing.Value || !Util.HasEffectiveAuthority(body.gameObject))
+            if (!body || !body.healthComponent || !body.healthComponent.alive || !locator || !locator.modelTransform || DrogozConfig.UseRoR2Facing.Value || !Util.HasEffectiveAuthority(body.gameObject))
             {
                 return;
             }
