@@ -76,12 +76,12 @@ namespace DrogozSurvivor.Components
                 // Each listener captures its own copy of the index. Capturing i would make every
                 // slot open slot 5.
                 int slot = i;
-                GameObject prefab = Instantiate(buttonPrefab, buttonContainer);
-                prefab.name = "Card Slot " + (slot + 1);
-                HGButton button = prefab.GetComponent<HGButton>();
+                GameObject slotObject = Instantiate(buttonPrefab, buttonContainer);
+                slotObject.name = "Card Slot " + (slot + 1);
+                HGButton button = slotObject.GetComponent<HGButton>();
                 if (!button)
                 {
-                    button = prefab.AddComponent<HGButton>();
+                    button = slotObject.AddComponent<HGButton>();
                 }
                 // A fresh event drops any listeners that came with the prefab.
                 button.onClick = new Button.ButtonClickedEvent();
@@ -93,15 +93,15 @@ namespace DrogozSurvivor.Components
                 button.disablePointerClick = false;
                 button.interactable = true;
 
-                LayoutElement layoutElement = prefab.GetComponent<LayoutElement>();
+                LayoutElement layoutElement = slotObject.GetComponent<LayoutElement>();
                 if (!layoutElement)
                 {
-                    layoutElement = prefab.AddComponent<LayoutElement>();
+                    layoutElement = slotObject.AddComponent<LayoutElement>();
                 }
                 layoutElement.preferredWidth = 104f;
                 layoutElement.preferredHeight = 104f;
 
-                rankLabels[slot] = CreateRankLabel(prefab.transform, slot);
+                rankLabels[slot] = CreateRankLabel(slotObject.transform, slot);
                 slotButtons[slot] = button;
             }
             WireSlotNavigation();
