@@ -123,7 +123,7 @@ namespace DrogozSurvivor.Components
                 : (salvo ? DrogozConfig.SalvoSplashProc.Value : DrogozConfig.RocketSplashProc.Value));
             if (isDirect)
             {
-                DamageAPI.RemoveModdedDamageType(ref blastInfo.damageType, Modules.DrogozDamageTypes.RocketSplash);
+                DamageAPI.RemoveModdedDamageType(ref blastInfo.damageType, DrogozDamageTypes.RocketSplash);
                 // A direct hit takes the projectile's full damage in place of the blast value. It
                 // also loses the splash tag and BonusToLowHealth.
                 if (damage) blastInfo.damage = damage.damage;
@@ -132,7 +132,7 @@ namespace DrogozSurvivor.Components
             }
 
             // Every other hit is tagged as splash.
-            DamageAPI.AddModdedDamageType(ref blastInfo.damageType, Modules.DrogozDamageTypes.RocketSplash);
+            DamageAPI.AddModdedDamageType(ref blastInfo.damageType, DrogozDamageTypes.RocketSplash);
         }
 
         private void HandleExplosion(BlastAttack attack, BlastAttack.Result result)

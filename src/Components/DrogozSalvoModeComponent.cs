@@ -114,12 +114,12 @@ namespace DrogozSurvivor.Components
         {
             // Card ammo is added only during a card barrage and is capped at 6. For example, 4 + 5
             // gives 6. It returns false only when nothing could be added.
-            if (!cardBarrageActive || amount <= 0 || cardAmmo >= 6)
+            if (!cardBarrageActive || amount <= 0 || cardAmmo >= DrogozCards.HotSwapSalvoExtraCap)
             {
                 return false;
             }
 
-            cardAmmo = Mathf.Min(cardAmmo + amount, 6);
+            cardAmmo = Mathf.Min(cardAmmo + amount, DrogozCards.HotSwapSalvoExtraCap);
             return true;
         }
 

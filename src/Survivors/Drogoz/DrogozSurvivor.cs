@@ -387,7 +387,7 @@ namespace DrogozSurvivor.Survivors.Drogoz
                 skinController = prefabCharacterModel.gameObject.AddComponent<ModelSkinController>();
             }
 
-            Sprite standardIcon = Modules.Skins.CreatePaletteIcon(
+            Sprite standardIcon = Skins.CreatePaletteIcon(
                 new Color(0.85f, 0.08f, 0.06f),
                 new Color(1f, 0.42f, 0.05f),
                 new Color(0.12f, 0.55f, 0.16f),
