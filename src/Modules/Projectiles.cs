@@ -173,11 +173,11 @@ namespace DrogozSurvivor.Modules
             // Only components on the root object are checked, and the is-test also matches
             // subclasses of ProjectileExplosion. DestroyImmediate removes them now, so nothing
             // later in this method still finds them.
-            MonoBehaviour[] mapComponents = FireSpitPrefab.GetComponents<MonoBehaviour>();
-            for (int i = 0; i < mapComponents.Length; i++)
+            MonoBehaviour[] rootComponents = FireSpitPrefab.GetComponents<MonoBehaviour>();
+            for (int i = 0; i < rootComponents.Length; i++)
             {
-                if (mapComponents[i] is ProjectileExplosion || mapComponents[i] is ProjectileSingleTargetImpact)
-                    Object.DestroyImmediate(mapComponents[i]);
+                if (rootComponents[i] is ProjectileExplosion || rootComponents[i] is ProjectileSingleTargetImpact)
+                    Object.DestroyImmediate(rootComponents[i]);
             }
 
             ProjectileDamage projectileDamage = FireSpitPrefab.GetComponent<ProjectileDamage>();
