@@ -100,10 +100,9 @@ namespace DrogozSurvivor.Components
                 {
                     continue;
                 }
-                // This holds the plain distance. It is squared here only to compare against
-                // radiusSqr.
-                float distanceSqr = Vector3.Distance(ai.body.corePosition, body.corePosition);
-                if (distanceSqr * distanceSqr > radiusSqr)
+                // The distance is squared here only to compare against radiusSqr.
+                float drogozDistance = Vector3.Distance(ai.body.corePosition, body.corePosition);
+                if (drogozDistance * drogozDistance > radiusSqr)
                 {
                     continue;
                 }
@@ -116,7 +115,7 @@ namespace DrogozSurvivor.Components
                 float targetDistance = Vector3.Distance(ai.body.corePosition, targetPosition);
                 // This is the distance to Drogoz divided by the distance to the current target. A
                 // target closer than 0.01 counts as ratio 1, which avoids dividing by zero.
-                float distanceRatio = targetDistance > 0.01f ? distanceSqr / targetDistance : 1f;
+                float distanceRatio = targetDistance > 0.01f ? drogozDistance / targetDistance : 1f;
                 if (distanceRatio > maxDistanceRatio)
                 {
                     continue;
@@ -134,7 +133,7 @@ namespace DrogozSurvivor.Components
                 // Max keeps any longer attention the AI already has.
                 ai.enemyAttention = Mathf.Max(ai.enemyAttention, attention);
                 Log.Debug("Buffs", "Easy Target retarget enemy=" + ai.body.name
-                    + " drogozDistance=" + distanceSqr.ToString("0.0")
+                    + " drogozDistance=" + drogozDistance.ToString("0.0")
                     + " targetDistance=" + targetDistance.ToString("0.0")
                     + " ratio=" + distanceRatio.ToString("0.00")
                     + " chance=" + effectiveChance.ToString("0.000"));
