@@ -28,15 +28,15 @@ namespace DrogozSurvivor.Modules
                 if (attackerBody && attackerBody != self.body && rocket)
                 {
                     DrogozMiscComponent misc = attackerBody.GetComponent<DrogozMiscComponent>();
-                    bool directHit = !R2API.DamageAPI.HasModdedDamageType(damageInfo, DrogozDamageTypes.RocketSplash);
+                    bool directHit = !DamageAPI.HasModdedDamageType(damageInfo, DrogozDamageTypes.RocketSplash);
                     if (directHit && misc && misc.HasFusillade) damageInfo.crit = true;
 
                     // Shield or barrier triggers the bonus. A negative config value is treated as
                     // 0, so a bonus of 0.25 gives × 1.25.
-                    if (R2API.DamageAPI.HasModdedDamageType(damageInfo, DrogozDamageTypes.SalvoRocket) && (self.shield > 0f || self.barrier > 0f))
+                    if (DamageAPI.HasModdedDamageType(damageInfo, DrogozDamageTypes.SalvoRocket) && (self.shield > 0f || self.barrier > 0f))
                         damageInfo.damage *= 1f + UnityEngine.Mathf.Max(0f, DrogozConfig.SalvoShieldBonus.Value);
 
-                    DrogozCards.OnRocketHit(attackerBody, self, damageInfo.inflictor, R2API.DamageAPI.HasModdedDamageType(damageInfo, DrogozDamageTypes.SalvoRocket), directHit);
+                    DrogozCards.OnRocketHit(attackerBody, self, damageInfo.inflictor, DamageAPI.HasModdedDamageType(damageInfo, DrogozDamageTypes.SalvoRocket), directHit);
                 }
             }
             // Always called last, so the changes above reach the game's damage handling.
